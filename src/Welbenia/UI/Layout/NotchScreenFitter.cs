@@ -1,0 +1,192 @@
+using System.Collections;
+using UnityEngine;
+
+namespace Welbenia.UI.Layout
+{
+
+    /// <summary>
+    /// 刘海屏定位矫正
+    /// </summary>
+    public class NotchScreenFitter : MonoBehaviour
+    {
+        /// <summary>
+        /// One entry per edge; a later entry for the same edge overwrites earlier values.
+        /// </summary>
+        [System.Serializable]
+        internal class CScreenFitter
+        {
+            public RectTransform.Edge edge; // 矫正位置
+            public float inset;             // 边距
+            /// <summary>
+            /// Zero means the size is worked out from the screen ratio minus the inset.
+            /// </summary>
+            public float size;              // 大小 如果不填 则边距之外的全部
+        }
+
+        [Header("不规则位置")]
+        [SerializeField]
+        internal CScreenFitter[] notchPosition;
+
+        /// <summary>
+        /// 更新布局
+        /// </summary>
+        internal IEnumerator UpdateLayout()
+        {
+            var rect = GetComponent(typeof(RectTransform)) as RectTransform;
+            // Does nothing unless the app config marks the device as a notch screen, or the
+            // RectTransform is missing.
+            if (rect && Calveno.Singleton<Calveno.AppConfig>.Instance.isNotchScreen)
+            {
+                bool left = false;
+                float leftInset = 0;
+                float leftSize = 0;
+
+                bool right = false;
+                float rightInset = 0;
+
+                bool top = false;
+                float topInset = 0;
+                float topSize = 0;
+
+                bool bottom = false;
+                float bottomInset = 0;
+
+                foreach (var item in this.notchPosition)
+                {
+                    switch (item.edge)
+                    {
+                        case RectTransform.Edge.Left:
+                            left = true;
+                            leftInset = item.inset;
+                            leftSize = item.size;
+                            break;
+                        case RectTransform.Edge.Right:
+                            right = true;
+                            rightInset = item.inset;
+                            // Right entries write leftSize, so one size field serves the
+                            // horizontal pair.
+                            leftSize = item.size;
+                            break;
+                        case RectTransform.Edge.Top:
+                            top = true;
+                            topInset = item.inset;
+                            topSize = item.size;
+                            break;
+                        case RectTransform.Edge.Bottom:
+                            bottom = true;
+                            bottomInset = item.inset;
+                            // Bottom entries write topSize, so one size field serves the vertical
+                            // pair.
+                            topSize = item.size;
+                            break;
+                        default:
+                            break;
+                    }
+                }
+
+
+                if (right && !left)
+                {
+                    // 如果不填写大小 那么就是 点的有效数值 减去右
+                    if (leftSize == 0)
+                    {
+                        // Width in units of a 1080-high reference, e.g. a 2340x1080 screen gives
+                        // 2340/1080*1080 = 2340, minus the inset.
+                        float ret = (float)Screen.width / (float)Screen.height;
+
+                        leftSize = 1080 * ret - rightInset;
+                    }
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Right, rightInset, leftSize);
+                }
+                else if (!right && left)
+                {
+                    // 如果不填写大小 那么就是 点的有效数值 减去左
+                    if (leftSize == 0)
+                    {
+                        float ret = (float)Screen.width / (float)Screen.height;
+                        leftSize = 1080 * ret - leftInset;
+                    }
+
+                    // A rect stretched to the right anchor only has its left offset moved, keeping
+                    // its stretch.
+                    if (rect.anchorMax.x == 1)
+                    {
+                        rect.offsetMin = new Vector2(leftInset, rect.offsetMin.y);
+                    }
+                    else
+                    {
+                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, leftSize);
+                    }
+
+                }
+                else if (right)
+                {
+                    if (left)
+                    {
+                        float ret = (float)Screen.width / (float)Screen.height;
+                        // With both sides set, the size is the reference width minus both insets.
+                        leftSize = 1080 * ret - leftInset - rightInset;
+
+                        if (rect.anchorMax.x == 1)
+                        {
+                            rect.offsetMin = new Vector2(leftInset, rect.offsetMin.y);
+                            // offsetMax.x is set to rightInset as given, so a positive value
+                            // extends past the right anchor rather than pulling in.
+                            rect.offsetMax = new Vector2(rightInset, rect.offsetMax.y);
+                        }
+                        else
+                        {
+                            rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, leftSize);
+                        }
+                    }
+
+                }
+
+                if (top && !bottom)
+                {
+                    // 如果不填写大小 那么就是 点的有效数值 减去上
+                    if (topSize == 0)
+                    {
+                        // Height ratio over a 1080-wide reference, e.g. 2340x1080 portrait gives
+                        // 2340, minus the inset.
+                        float ret = (float)Screen.height / (float)Screen.width;
+
+                        topSize = 1080 * ret - topInset;
+                    }
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, topSize);
+                }
+                else if (!top && bottom)
+                {
+                    // 如果不填写大小 那么就是 点的有效数值 减去下
+                    if (topSize == 0)
+                    {
+                        float ret = (float)Screen.height / (float)Screen.width;  // -- 高度/ 宽度  
+                        topSize = 1080 * ret - bottomInset;
+
+                    }
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, bottomInset, topSize);
+
+                }
+                else if (top)
+                {
+                    if (bottom)
+                    {
+                        float ret = (float)Screen.height / (float)Screen.width;
+                        topSize = 1080 * ret - topInset - bottomInset;
+                        // With both edges set, the rect is placed from the top with the remaining
+                        // height.
+                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, topSize);
+                    }
+                }
+
+            }
+
+            yield break;
+        }
+
+        protected void Start()
+        {
+            StartCoroutine(this.UpdateLayout());
+        }
+    }
+}
