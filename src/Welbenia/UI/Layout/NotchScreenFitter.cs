@@ -130,9 +130,9 @@ namespace Welbenia.UI.Layout
                         if (rect.anchorMax.x == 1)
                         {
                             rect.offsetMin = new Vector2(leftInset, rect.offsetMin.y);
-                            // offsetMax.x is set to rightInset as given, so a positive value
-                            // extends past the right anchor rather than pulling in.
-                            rect.offsetMax = new Vector2(rightInset, rect.offsetMax.y);
+                            // offsetMax.x is measured from the right anchor, so the inset
+                            // pulls the right edge in by -rightInset.
+                            rect.offsetMax = new Vector2(-rightInset, rect.offsetMax.y);
                         }
                         else
                         {

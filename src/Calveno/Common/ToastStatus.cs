@@ -1,0 +1,6 @@
+namespace Calveno.Common
+{
+    public enum ToastStatus
+    {
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using Calveno;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Calveno.Tests
+{
+    /// <summary>Each test starts on a fresh engine with the project's global state disposed, and can read what was logged.</summary>
+    public abstract class EngineTest : IDisposable
+    {
+        readonly StringWriter _log = new StringWriter();
+        readonly TextWriter _stdout = Console.Out;
+
+        protected EngineTest()
+        {
+            Singleton<CalveNo>.Instance.Dispose();
+            Engine.Reset();
+            Console.SetOut(_log);
+        }
+
+        protected string Log => _log.ToString();
+
+        public virtual void Dispose()
+        {
+            Console.SetOut(_stdout);
+        }
+    }
+}
