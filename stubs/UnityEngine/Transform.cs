@@ -217,13 +217,13 @@ namespace UnityEngine
             set { m_AnchoredPosition = value; m_Z = value.z; }
         }
 
-        /// <summary>The parent's rect in the parent's own space; a root canvas' rect is the screen.</summary>
+        /// <summary>The parent's rect in the parent's own space; a root canvas sits on the screen, its centre at the origin.</summary>
         Rect ParentRect()
         {
             if (m_Parent is RectTransform p) return p.rect;
             if (m_Parent == null && gameObject != null && gameObject.GetComponent<Canvas>() != null)
             {
-                return new Rect(0, 0, Screen.width, Screen.height);
+                return new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
             }
             return Rect.zero;
         }

@@ -136,7 +136,7 @@ namespace Calveno.UI
                                             info.pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                                             info.target = btn.gameObject;
                                             // The current target comes from a UI raycast at the
-                                            // first touch, not at the mouse position used for pos.
+                                            // first touch, or at the mouse position without one.
                                             info.currentTarget = this.GetCurrentTarget();
                                             // item.tag is what Lua uses to tell bound controls
                                             // apart, so tags should be unique within one
@@ -349,10 +349,9 @@ namespace Calveno.UI
         /// <returns></returns>
         private GameObject GetCurrentTarget()
         {
-            // Only the first touch is used; with no touch the ray starts at (0,0), so a mouse
-            // click raycasts the screen's bottom-left corner.
+            // Only the first touch is used; with no touch the ray starts at the mouse position.
             PointerEventData eventData = new PointerEventData(EventSystem.current);
-            eventData.position = new Vector2((Input.touchCount > 0 ? Input.GetTouch(0).position.x : 0), (Input.touchCount > 0 ? Input.GetTouch(0).position.y : 0));
+            eventData.position = new Vector2((Input.touchCount > 0 ? Input.GetTouch(0).position.x : Input.mousePosition.x), (Input.touchCount > 0 ? Input.GetTouch(0).position.y : Input.mousePosition.y));
             List<RaycastResult> raycastResults = new List<RaycastResult>();
             EventSystem.current.RaycastAll(eventData, raycastResults);
 
@@ -447,12 +446,11 @@ namespace Calveno.UI
                                     ZLog.Error(string.Format("CS 尚未绑定有效值"));
                                 break;
                             case BindType.List_GameObject:
-                                // An unnamed entry makes the method return, so every bind after it
-                                // in the list is skipped, not just this one.
+                                // An unnamed entry is skipped alone; the binds after it still run.
                                 if(item.name == null || item.name.Length == 0)
                                 {
                                     ZLog.Error(string.Format("数组绑定名称尚未填写!"));
-                                    return;
+                                    continue;
                                 }
                                 if(item.list != null && item.list.Count > 0)
                                 {
@@ -494,7 +492,7 @@ namespace Calveno.UI
                                 if (item.name == null || item.name.Length == 0)
                                 {
                                     ZLog.Error(string.Format("数组绑定名称尚未填写!"));
-                                    return;
+                                    continue;
                                 }
                                 if(this._luaInstance != null && item.vals != null && item.vals.Count > 0)
                                 {
@@ -508,7 +506,7 @@ namespace Calveno.UI
                                 if (item.name == null || item.name.Length == 0)
                                 {
                                     ZLog.Error(string.Format("数组绑定名称尚未填写!"));
-                                    return;
+                                    continue;
                                 }
                                 if (this._luaInstance != null && item.szVal != null)
                                 {
@@ -519,7 +517,7 @@ namespace Calveno.UI
                                 if (item.name == null || item.name.Length == 0)
                                 {
                                     ZLog.Error(string.Format("数组绑定名称尚未填写!"));
-                                    return;
+                                    continue;
                                 }
                                 if (this._luaInstance != null)
                                 {
@@ -564,8 +562,7 @@ namespace Calveno.UI
         {
             ClickInfo info = new ClickInfo();
             info.pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            // ClickInfo is built here but null is what gets passed to Lua.
-            this.OnButtonClick(tag, null);
+            this.OnButtonClick(tag, info);
         }
 
         /// <summary>

@@ -43,5 +43,30 @@ namespace Calveno.UI
     public class LuaToggleGroup : MonoBehaviour
     {
         public ValueChangedEvent onValueChanged = new ValueChangedEvent();
+
+        void Start()
+        {
+            Toggle[] toggles = GetComponentsInChildren<Toggle>(true);
+            for (int i = 0; i < toggles.Length; i++)
+            {
+                int index = i;
+                Toggle toggle = toggles[i];
+                toggle.onValueChanged.AddListener(on =>
+                {
+                    if (!on)
+                    {
+                        return;
+                    }
+                    foreach (Toggle other in toggles)
+                    {
+                        if (other != toggle)
+                        {
+                            other.isOn = false;
+                        }
+                    }
+                    onValueChanged.Invoke("valueChanged", index);
+                });
+            }
+        }
     }
 }

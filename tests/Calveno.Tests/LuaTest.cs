@@ -1,0 +1,60 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Calveno.Tests
+{
+    /// <summary>A test with its own Lua folder under Application.dataPath, and a UI scene to click in.</summary>
+    public abstract class LuaTest : EngineTest
+    {
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "calveno-" + System.Guid.NewGuid().ToString("N"));
+
+        protected LuaTest()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "Lua"));
+            Application.dataPath = Root;
+        }
+
+        protected void Module(string name, string code)
+        {
+            string path = Path.Combine(Root, "Lua", name.Replace('.', '/') + ".lua");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, code);
+        }
+
+        /// <summary>The host's scene: cameras, an event system and a screen-space canvas.</summary>
+        protected Transform Scene()
+        {
+            var ui = new GameObject("UICamera", typeof(Camera));
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            new GameObject("EventSystem", typeof(EventSystem));
+            var canvas = new GameObject("Canvas", typeof(Canvas)).GetComponent<Canvas>();
+            canvas.renderMode = RenderMode.ScreenSpaceCamera;
+            canvas.worldCamera = ui.GetComponent<Camera>();
+            return canvas.transform;
+        }
+
+        protected static PointerEventData Pointer(Vector2 position)
+        {
+            return new PointerEventData(EventSystem.current) { position = position };
+        }
+
+        protected static void Click(GameObject go)
+        {
+            ExecuteEvents.Execute(go, Pointer(Input.mousePosition), ExecuteEvents.pointerClickHandler);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Application.dataPath = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
