@@ -62,8 +62,15 @@ namespace UnityEngine.AddressableAssets
         static readonly Dictionary<string, Object> s_Catalogue = new Dictionary<string, Object>();
         static readonly HashSet<GameObject> s_Instances = new HashSet<GameObject>();
 
-        /// <summary>Host: registers an asset (a prefab, a SpriteAtlas, a Sprite...) under an address.</summary>
-        public static void Register(string address, Object asset) => s_Catalogue[address] = asset;
+        /// <summary>Host: registers an asset (a prefab, a SpriteAtlas, a Sprite...) under an address; a prefab leaves the scene.</summary>
+        public static void Register(string address, Object asset)
+        {
+            if (asset is GameObject prefab)
+            {
+                Engine.MakeAsset(prefab);
+            }
+            s_Catalogue[address] = asset;
+        }
 
         /// <summary>Host: empties the catalogue.</summary>
         public static void Clear()

@@ -199,6 +199,9 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_Objects.Add(go);
 
+        /// <summary>Takes a GameObject out of the scene, as a prefab asset: no frames reach it, Find and scene loads skip it.</summary>
+        internal static void MakeAsset(GameObject go) => Subtree(go).ForEach(g => s_Objects.Remove(g));
+
         internal static GameObject[] AllObjects() => s_Objects.Where(g => !g.m_Destroyed).ToArray();
 
         static List<MonoBehaviour> Behaviours()

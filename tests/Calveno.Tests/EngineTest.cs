@@ -18,10 +18,17 @@ namespace Calveno.Tests
         {
             Singleton<CalveNo>.Instance.Dispose();
             Engine.Reset();
+            UnityEngine.AddressableAssets.Addressables.Clear();
             Console.SetOut(_log);
         }
 
         protected string Log => _log.ToString();
+
+        /// <summary>Fills a private [SerializeField] field, as Unity's serializer does.</summary>
+        protected static void Serialize(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        }
 
         public virtual void Dispose()
         {

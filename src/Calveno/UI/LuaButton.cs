@@ -81,10 +81,9 @@ namespace Calveno.UI
         }
 
         /// <summary>
-        /// Unlike the button property, this reads _button directly with no fallback lookup, so
-        /// _button must already be assigned.
+        /// Goes through the button property, so the same fallback lookup applies.
         /// </summary>
-        public Button.ButtonClickedEvent OnClick { get { return _button.onClick; } set { _button.onClick = value; } }
+        public Button.ButtonClickedEvent OnClick { get { return button.onClick; } set { button.onClick = value; } }
 
         public void AddEventListener(string eventName, UnityEngine.Events.UnityAction action)
         {

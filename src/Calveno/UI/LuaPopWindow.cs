@@ -597,9 +597,8 @@ namespace Calveno.UI
             TabItem tabItem = new TabItem(name);
             tabItem.content = gameObject;
             CreateTabButton(tabItem);
-            // Returns the count after adding, which is the new tab's index plus one. For example,
-            // adding to two tabs returns 3. It returns -1 when the window is not in Tabs mode.
-            return _tabs.Count;
+            // Returns the new tab's index, or -1 when the window is not in Tabs mode.
+            return _tabs.Count - 1;
         }
 
         public void RemoveTab(string name)

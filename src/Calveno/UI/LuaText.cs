@@ -21,9 +21,6 @@ namespace Calveno.UI
             fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             text.font = Resources.GetBuiltinResource(typeof(Font), "Arial.ttf") as Font;
             text.supportRichText = false;
-            // The LuaText component already exists from the constructor's type list, so this call
-            // attaches a second one.
-            clone.AddComponent<LuaText>();
             if (parent != null)
                 UIUtils.SetParent(clone.transform, parent);
             return clone;
@@ -111,10 +108,14 @@ namespace Calveno.UI
 
 
         /// <summary>
-        /// Empty; calling it has no effect.
+        /// Adds an Outline to the text; a second call adds no other.
         /// </summary>
         public void ShowOutline()
         {
+            if (GetComponent<Outline>() == null)
+            {
+                gameObject.AddComponent<Outline>();
+            }
         }
     }
 }

@@ -184,7 +184,7 @@ namespace Calveno.UI
 
         public static bool Hide(GameObject instance)
         {
-            return true;
+            return instance == null || Hide(instance.GetComponentInParent<PopUpManager>());
         }
 
         /// 隐藏所有的ui
@@ -206,7 +206,7 @@ namespace Calveno.UI
                             // applied, but re-showing only happens for windows whose canActive is
                             // true.
                             if (item.gameObject.activeInHierarchy != ishide) {
-                                if (ishide || item.canActive) {
+                                if (!ishide || item.canActive) {
                                     item.gameObject.SetActive(ishide);
                                 }
                             }
@@ -307,7 +307,7 @@ namespace Calveno.UI
  
         public void Popup()
         {
-
+            isPoped = true;
         }
 
         /// <summary>

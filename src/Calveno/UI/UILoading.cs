@@ -27,11 +27,15 @@ namespace Calveno.UI {
         }
         public void Show(int type)
         {
-                
+            _showtype = type;
+            time = 0;
+            loadicon = false;
+            icon.SetActive(false);
         }
 
         public void Dismiss()
         {
+            icon.SetActive(false);
         } 
 
         // Update is called once per frame
