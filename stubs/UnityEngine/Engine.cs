@@ -110,18 +110,18 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames until done() is true or maxSeconds of frame time have passed; returns done().</summary>
+        /// <summary>Runs frames in real time until done() is true or maxSeconds have passed; returns done().</summary>
         public static bool RunUntil(Func<bool> done, float maxSeconds = 10f, float deltaTime = 1f / 60f)
         {
-            float end = Time.time + maxSeconds;
+            var end = DateTime.Now.AddSeconds(maxSeconds);
             while (!done())
             {
-                if (Time.time >= end)
+                if (DateTime.Now >= end)
                 {
                     return false;
                 }
                 Frame(deltaTime);
-                System.Threading.Thread.Sleep(1);
+                System.Threading.Thread.Sleep((int)(deltaTime * 1000));
             }
             return true;
         }

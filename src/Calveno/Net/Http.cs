@@ -141,6 +141,7 @@ namespace Calveno.Net {
                     webRequest.downloadHandler = dh;
                     path = null;
                 }else {
+                    addParams(request, false);
                     request.SerializeQuery();
                     webRequest = UnityWebRequest.Get(request.Url);
                     webRequest.timeout = 30;
@@ -180,6 +181,7 @@ namespace Calveno.Net {
             string group = null;
             if(request != null){
                 group = request.group;
+                addParams(request, true);
                 request.SerializeQuery();
                 WWWForm body;
                 request.SerializeBody(out body);
@@ -255,6 +257,21 @@ namespace Calveno.Net {
         }
 
         /// <summary>
+        /// The values of addHttpParams go with every request, as query for GET and body for POST,
+        /// unless the request set that key itself.
+        /// </summary>
+        void addParams(HttpRequest request, bool body){
+            if(_params == null) return;
+            foreach(var key in _params.Keys){
+                if(body && !request.ContainsBodyKey(key)){
+                    request.AddBody(key, getPatams(key));
+                } else if(!body && !request.ContainsQueryKey(key)){
+                    request.AddQuery(key, getPatams(key));
+                }
+            }
+        }
+
+        /// <summary>
         /// Add throws on a duplicate key, so each key can be registered once.
         /// </summary>
         public void addHttpParams(string key, object value){
@@ -285,10 +302,16 @@ namespace Calveno.Net {
                                 }
                                 _requesting.RemoveAt(i);
                                 endRequest(request, null);
+                                // Clears the group status as DoGet and DoPost do, so the group
+                                // runs again once back online.
+                                RequstCache cache = GetCache(request.group);
+                                if (cache != null) {
+                                    cache.status = 0;
+                                }
                             }
                         }
                         // Also ends the file-download HEAD coroutines, which are not in the
-                        // running list; group status is not reset here.
+                        // running list.
                         StopAllCoroutines();
                     } 
                 }else {

@@ -176,10 +176,11 @@ namespace Calveno.Net {
 			if(_querys != null && _querys.Count > 0) {
 				int index = 0;
                 var sb = new StringBuilder();
-                // Uses "?" only when the URL has none yet; with an existing query the first pair
-                // is appended with no "&" before it.
+                // Uses "?" only when the URL has none yet; an existing query is joined with "&".
                 if(!Url.Contains("?")){
 					sb.Append("?");
+				} else {
+					sb.Append("&");
 				}
 				string content = "";
 				foreach(var key in _querys.Keys) {
@@ -214,6 +215,10 @@ namespace Calveno.Net {
 			_bodys.Add(key, value);
 			return this;
 		}
+
+        internal bool ContainsQueryKey(string key){
+            return _querys != null && _querys.ContainsKey(key);
+        }
 
         public bool ContainsBodyKey(string key){
             if(_bodys != null && _bodys.ContainsKey(key)){
@@ -278,11 +283,12 @@ namespace Calveno.Net {
 		}
 
         /// <summary>
-        /// Clears per-request state for reuse; method and group are kept and are carried into the
-        /// next use of this object.
+        /// Clears per-request state for reuse; method is kept and carried into the next use of this
+        /// object, and group goes back to "def".
         /// </summary>
         public void Reset(){
             _url = null;
+            _group = "def";
             _dataType = null;
             _callback = null;
             if(_querys != null) _querys.Clear();

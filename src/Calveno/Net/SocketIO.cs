@@ -341,7 +341,7 @@ namespace Calveno.Net
         /// <summary>
         /// With the defaults, it pings every 10 s and waits up to 30 s for a pong. After 10 s
         /// without a reply, it queues "badlink" on every 200 ms poll. With no pong by the timeout,
-        /// it closes the socket. "goodlink" is queued after each round either way.
+        /// it closes the socket. "goodlink" is queued after each round that got a pong.
         /// </summary>
         private void RunPingThread(object obj)
         {
@@ -378,7 +378,10 @@ namespace Calveno.Net
                 if (ws != null)
                 {
                     //延时出发goodlink
-                    this.EmitEvent("goodlink");
+                    if (_thPong)
+                    {
+                        this.EmitEvent("goodlink");
+                    }
                     Thread.Sleep(pingIntervalLong);
                 }
             }

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Calveno.Net;
+using UnityEngine;
+using Xunit;
+
+namespace Calveno.Tests
+{
+    /// <summary>Requests against an HttpListener on 127.0.0.1 that echoes what it received.</summary>
+    public class HttpTests : EngineTest
+    {
+        readonly HttpListener _listener = new HttpListener();
+        readonly string _base;
+        readonly byte[] _png = new Texture2D(8, 4).EncodeToPNG();
+        readonly byte[] _file = Enumerable.Range(0, 50000).Select(i => (byte)i).ToArray();
+
+        internal static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public HttpTests()
+        {
+            _base = "http://127.0.0.1:" + FreePort() + "/";
+            _listener.Prefixes.Add(_base);
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "calveno-http-" + Guid.NewGuid().ToString("N"));
+        }
+
+        void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try
+                {
+                    ctx = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(_ => Answer(ctx));
+            }
+        }
+
+        void Answer(HttpListenerContext ctx)
+        {
+            var path = ctx.Request.Url.AbsolutePath;
+            byte[] body;
+            if (path.StartsWith("/slow"))
+            {
+                Thread.Sleep(path == "/slowest" ? 3000 : 400);
+            }
+            if (path == "/missing")
+            {
+                ctx.Response.StatusCode = 404;
+                body = new byte[0];
+            }
+            else if (path == "/image.png")
+            {
+                body = _png;
+            }
+            else if (path == "/data.bin")
+            {
+                body = _file;
+            }
+            else
+            {
+                string received = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                body = Encoding.UTF8.GetBytes(ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + ctx.Request.Headers["X-Test"] + " " + received);
+            }
+            ctx.Response.ContentLength64 = body.Length;
+            if (ctx.Request.HttpMethod != "HEAD")
+            {
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+            }
+            ctx.Response.Close();
+        }
+
+        public override void Dispose()
+        {
+            _listener.Close();
+            base.Dispose();
+        }
+
+        List<HttpResponse> _responses = new List<HttpResponse>();
+
+        Action<HttpResponse> Keep(List<string> into, string name = null) => r =>
+        {
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, _mainThread);
+            into.Add((name ?? "") + r.status + "|" + r.text + "|" + r.message);
+            _responses.Add(r);
+        };
+
+        readonly int _mainThread = Thread.CurrentThread.ManagedThreadId;
+
+        [Fact]
+        public void GetPostHeadersGroupsAndErrors()
+        {
+            var got = new List<string>();
+            Http.AddHttpParams("token", "t1");
+            Http.Get(_base + "echo?x=1").AddQuery("a", 2).AddQuery("b", "c").SetHeader("X-Test", "yes").Get(Keep(got, "get"));
+            var post = Http.Post(_base + "echo");
+            post.group = "post";
+            post.AddBody("name", "bob").AddBody("n", 1.5).AddBody("token", "own").Post(Keep(got, "post"));
+            Http.Post(_base + "echo").AddBody("bin", new byte[] { 65, 66 }).AddQuery("q", 1).Post(Keep(got, "bin"));
+            Assert.True(Engine.RunUntil(() => got.Count == 3, 10));
+
+            got.Sort();
+            Assert.Equal("get0|GET /echo?x=1&a=2&b=c&token=t1 yes |", got[1]);
+            var get = _responses.First(r => r.text.StartsWith("GET"));
+            Assert.Equal(Encoding.UTF8.GetBytes(get.text), (byte[])get.data);
+            Assert.True(get.success);
+            Assert.Contains("name=bob&n=1.5&token=own", got[2]);
+            Assert.Contains("POST /echo?q=1", got[0]);
+            Assert.Contains("name=\"bin\"", got[0]);
+            Assert.Contains("AB", got[0]);
+            Assert.Contains("name=\"token\"\r\n\r\nt1", got[0]);
+
+            // pooled requests come back in the default group
+            Assert.All(Enumerable.Range(0, 3).Select(i => Http.Get(_base + "echo")), r => Assert.Equal("def", r.group));
+
+            got.Clear();
+            var slow = Http.Get(_base + "slow");
+            slow.group = "g";
+            slow.Start(Keep(got, "slow"));
+            var next = Http.Get(_base + "echo");
+            next.group = "g";
+            next.Start(Keep(got, "next"));
+            var other = Http.Get(_base + "echo");
+            other.group = "h";
+            other.Start(Keep(got, "other"));
+            Http.Get(_base + "missing").Get(Keep(got, "missing"));
+            Http.Request("GET", "http://127.0.0.1:" + FreePort() + "/").Start(Keep(got, "down"));
+            Assert.True(Engine.RunUntil(() => got.Count == 5, 10));
+            Assert.True(got.IndexOf(got.First(g => g.StartsWith("other"))) < got.IndexOf(got.First(g => g.StartsWith("slow"))));
+            Assert.True(got.IndexOf(got.First(g => g.StartsWith("slow"))) < got.IndexOf(got.First(g => g.StartsWith("next"))));
+            Assert.StartsWith("missing-1||", got.First(g => g.StartsWith("missing")));
+            Assert.Contains("code = 404", got.First(g => g.StartsWith("missing")));
+            Assert.StartsWith("down-1||", got.First(g => g.StartsWith("down")));
+        }
+
+        [Fact]
+        public void TexturesFilesAndGoingOffline()
+        {
+            var got = new List<string>();
+            var texture = Http.Get(_base + "image.png");
+            texture.dataType = HttpDataType.TEXTURE;
+            texture.Get(Keep(got));
+            string target = Path.Combine(Application.persistentDataPath, "copy.bin");
+            var progress = new List<float>();
+            var file = Http.Get(_base + "data.bin");
+            file.dataType = HttpDataType.DOWNLOAD_FILE;
+            file.group = "file";
+            // progress reports and the completion share one response, read when each callback runs
+            file.AddBody("path", target).AddBody("progress", true).Get(r => progress.Add(r.progress));
+            var plain = Http.Get(_base + "data.bin");
+            plain.dataType = HttpDataType.DOWNLOAD_FILE;
+            plain.group = "plain";
+            plain.Get(Keep(got));
+            Assert.True(Engine.RunUntil(() => got.Count == 2 && progress.Count > 0, 10));
+
+            var sprite = (Sprite)_responses.First(r => r.data is Sprite).data;
+            Assert.Equal(new Rect(0, 0, 8, 4), sprite.rect);
+            Assert.Equal(_file, File.ReadAllBytes(target));
+            Assert.Equal(1, progress.Last());
+            Assert.Equal(_file, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "data.bin")));
+            Assert.Equal(2, Http.NetworkStatus);
+
+            got.Clear();
+            var slow = Http.Get(_base + "slowest");
+            slow.group = "g";
+            slow.Get(Keep(got, "slow"));
+            Engine.Frame();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Assert.True(Engine.RunUntil(() => got.Count == 1, 3));
+            Assert.Equal("slow-1||Cannot connect to destination host", got[0]);
+            Assert.Equal(0, Http.NetworkStatus);
+            Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+            Engine.Frames(70);
+            var again = Http.Get(_base + "echo");
+            again.group = "g";
+            again.Get(Keep(got, "again"));
+            Assert.True(Engine.RunUntil(() => got.Count == 2, 5));
+            Assert.StartsWith("again0|GET /echo", got[1]);
+        }
+    }
+}

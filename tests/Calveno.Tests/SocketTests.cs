@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Calveno.Lua;
+using UnityEngine;
+using WebSocketSharp.Server;
+using Xunit;
+using Socket = Calveno.Net.SocketIO;
+
+namespace Calveno.Tests
+{
+    /// <summary>SocketIO against the socket server stand-in (stubs/socketio-server) on 127.0.0.1.</summary>
+    public class SocketTests : LuaTest
+    {
+        Process _server;
+
+        string StartServer()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "socketio-server", "server.js")))
+            {
+                dir = dir.Parent;
+            }
+            _server = Process.Start(new ProcessStartInfo("node", "server.js 0")
+            {
+                WorkingDirectory = Path.Combine(dir.FullName, "stubs", "socketio-server"),
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            });
+            string port = _server.StandardOutput.ReadLine().Split(' ')[1];
+            return "ws://127.0.0.1:" + port + "/socket.io/?EIO=3&transport=websocket";
+        }
+
+        public override void Dispose()
+        {
+            if (_server != null && !_server.HasExited)
+            {
+                _server.Kill();
+            }
+            base.Dispose();
+        }
+
+        const string Net = @"
+local M = {}
+function M:BindMessage(data) print('msg', data) return 0 end
+function M:OnDestroy() print('socket destroy') end
+return M";
+
+        static bool Wait(Func<bool> done, int ms = 5000)
+        {
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (!done() && DateTime.Now < end)
+            {
+                Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        [Fact]
+        public void ConnectEmitAckPingPauseAndClose()
+        {
+            Module("net", Net);
+            string url = StartServer();
+            var socket = Socket.newInstance("sock", null);
+            Assert.Equal("Boot", socket.transform.parent.name);
+            socket.BindLua(XLuaManager.Instance.CreateLuaClass("net"));
+            socket.pingInterval = 0.3f;
+            Assert.True(socket.Connect(url));
+            Assert.False(socket.Connect(url));
+            Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"connect\"]"), 5));
+            Assert.Contains("msg\t[\"open\"]", Log);
+            Assert.NotNull(socket.sid);
+
+            var acks = new List<string>();
+            socket.Emit("plain");
+            socket.Emit("withData", "{\"a\":1}");
+            socket.Emit("askEmpty", r => acks.Add(r));
+            socket.Emit("ask", "{\"x\":2}", r => acks.Add(r));
+            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink"), 5));
+            foreach (var echo in new[] { "[\"plain\"]", "[\"withData\",{\"a\":1}]", "[\"askEmpty\"]", "[\"ask\",{\"x\":2}]" })
+            {
+                Assert.Contains("msg\t" + echo, Log);
+            }
+            Assert.Equal(new[] { "[]", "[{\"x\":2}]" }, acks);
+            Assert.InRange(socket.GetLatency(), 0, 1000);
+            Assert.True(socket.LatencyStatus());
+
+            // while paused no frames run; a thread delivers the events
+            Engine.Pause(true);
+            socket.Emit("paused");
+            Assert.True(Wait(() => Log.Contains("msg\t[\"paused\"]")));
+            Engine.Pause(false);
+
+            // after the disconnect packets the server no longer answers this socket
+            socket.Close();
+            socket.Emit("afterClose");
+            Engine.RunUntil(() => false, 0.5f);
+            Assert.DoesNotContain("afterClose", Log);
+            UnityEngine.Object.Destroy(socket.gameObject);
+            Engine.Frame();
+            Assert.Contains("socket destroy", Log);
+            Assert.Single(acks, "[]");
+        }
+
+        [Fact]
+        public void OfflineConnectAndEmitsDoNothing()
+        {
+            Module("net", Net);
+            string url = StartServer();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            var refused = Socket.newInstance("refused", null);
+            Assert.False(refused.Connect(url));
+            Engine.Frame();
+            Assert.True(refused == null);
+
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            var socket = Socket.newInstance("sock", null);
+            socket.BindLua(XLuaManager.Instance.CreateLuaClass("net"));
+            socket.Connect(url);
+            Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"connect\"]"), 5));
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Engine.Frames(70);
+            Assert.True(socket == null);
+            Assert.False(socket.LatencyStatus());
+            socket.Emit("late");
+            Thread.Sleep(300);
+            Assert.DoesNotContain("late", Log);
+        }
+
+        class Silent : WebSocketBehavior
+        {
+            protected override void OnOpen()
+            {
+                Send("0{\"sid\":\"silent\"}");
+                Send("40");
+            }
+        }
+
+        [Fact]
+        public void APingWithoutPongIsABadLinkNotAGoodOne()
+        {
+            Module("net", Net);
+            var server = new WebSocketServer(System.Net.IPAddress.Loopback, HttpTests.FreePort(), false);
+            server.AddWebSocketService<Silent>("/socket.io/");
+            server.Start();
+            try
+            {
+                var socket = Socket.newInstance("sock", null);
+                socket.BindLua(XLuaManager.Instance.CreateLuaClass("net"));
+                socket.pingInterval = 0.2f;
+                socket.pingTimeout = 0.6f;
+                socket.Connect("ws://127.0.0.1:" + server.Port + "/socket.io/?EIO=3&transport=websocket");
+                Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"close\"]"), 8));
+                Assert.Contains("msg\t[\"badlink\"]", Log);
+                Assert.DoesNotContain("goodlink", Log);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
