@@ -19,6 +19,7 @@ namespace Calveno.Tests
             Singleton<CalveNo>.Instance.Dispose();
             Engine.Reset();
             UnityEngine.AddressableAssets.Addressables.Clear();
+            AndroidJavaObject.ResetAll();
             Console.SetOut(_log);
         }
 

@@ -118,10 +118,8 @@ namespace Calveno.Sql
                         data.Value.Close();
                     }
                 }
+                // The dictionary is kept empty, so a later AddSQLite opens the database again.
                 _dbs.Clear();
-                // After Dispose the dictionary is null, so any later AddSQLite or GetSQLite call
-                // throws.
-                _dbs = null;
             }
         }
 

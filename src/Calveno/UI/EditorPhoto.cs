@@ -89,25 +89,28 @@ namespace Calveno.UI
             }
             set
             {
-                // Each set adds another drag listener to the button, so setting the texture twice
-                // moves the preview twice per drag delta.
+                // The drag listener is added on the first set only, so each drag delta moves the
+                // preview once.
                 _texture = value;
 
-                _btn_rect = _button.gameObject.transform.GetComponent<RectTransform>();
-                _button.DragEvent.AddListener((int index, bool draging, UnityEngine.EventSystems.PointerEventData data) => {
+                if (_btn_rect == null)
+                {
+                    _btn_rect = _button.gameObject.transform.GetComponent<RectTransform>();
+                    _button.DragEvent.AddListener((int index, bool draging, UnityEngine.EventSystems.PointerEventData data) => {
 
-                    if (_preview != null && draging && data != null)
-                    {
-                        _preview.rectTransform.anchoredPosition += new Vector2(data.delta.x, data.delta.y);
+                        if (_preview != null && draging && data != null)
+                        {
+                            _preview.rectTransform.anchoredPosition += new Vector2(data.delta.x, data.delta.y);
+                        }
+
+                        // Only a flag is raised here; the clamp itself runs in Update once no finger
+                        // is touching, so the picture can be dragged past the frame and snaps back on
+                        // release.
+                        _adjust = true;
+
                     }
-
-                    // Only a flag is raised here; the clamp itself runs in Update once no finger
-                    // is touching, so the picture can be dragged past the frame and snaps back on
-                    // release.
-                    _adjust = true;
-                   
+                    );
                 }
-                );
 
                 // Must run after _texture is assigned, because ResetPreview builds the sprite from
                 // it and sizes the preview from it.
@@ -130,9 +133,7 @@ namespace Calveno.UI
                     _preview_rect = _preview.gameObject.GetComponent<RectTransform>();
                 }
                 _preview.rectTransform.anchoredPosition = Vector2.zero;
-                // A quaternion of all zeros is not a unit rotation; Quaternion.identity is
-                // (0,0,0,1).
-                _preview.transform.localRotation = new Quaternion(0.0f, 0.0f, 0.0f, 0);
+                _preview.transform.localRotation = Quaternion.identity;
                 _preview.sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
                 _preview.SetNativeSize();
                 _btn_rect.anchoredPosition = Vector2.zero;
@@ -200,9 +201,7 @@ namespace Calveno.UI
         IEnumerator GetScreenTexture(System.Action callout)
         {
             RectTransform catchRect = _button.gameObject.transform.GetComponent<RectTransform>();
-            // The local position of the frame is passed in as if it were a world point, so the
-            // screen x is only right when the two match.
-            Vector2 screenPos = Camera.main.WorldToScreenPoint(catchRect.localPosition);
+            Vector2 screenPos = Camera.main.WorldToScreenPoint(catchRect.position);
             
             _mask.SetActive(false);
 
@@ -214,8 +213,8 @@ namespace Calveno.UI
             Vector2 size = catchRect.rect.size;
             size = new Vector2((int)(scale * size.x), (int)(scale * size.y));
             _texture = new Texture2D((int)size.x, (int)size.y, TextureFormat.RGB24, true);
-            // The read always starts at screen row 0, with only x centred on the frame.
-            Rect readPixelRect = new Rect(screenPos.x - size.x * 0.5f, 0, size.x, size.y);
+            // The read is centred on the frame.
+            Rect readPixelRect = new Rect(screenPos.x - size.x * 0.5f, screenPos.y - size.y * 0.5f, size.x, size.y);
 
             _texture.ReadPixels(readPixelRect, 0, 0, true);
             _texture.Apply();
@@ -223,7 +222,7 @@ namespace Calveno.UI
             _mask.SetActive(true);
 
             _preview.transform.localScale = new Vector3(1, 1, 1);
-            _preview.transform.localRotation = new Quaternion(0.0f, 0.0f, 0.0f, 0);
+            _preview.transform.localRotation = Quaternion.identity;
             _preview.sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
             RectTransform rect = _preview.GetComponent<RectTransform>();
             _preview.SetNativeSize();
