@@ -149,8 +149,6 @@ namespace UnityEngine.U2D
         /// <summary>Host: puts a sprite in the atlas.</summary>
         public void Add(string spriteName, Sprite sprite) => m_Sprites[spriteName] = sprite;
 
-        public int spriteCount => m_Sprites.Count;
-
         public Sprite GetSprite(string spriteName)
         {
             if (m_Sprites.TryGetValue(spriteName, out var sprite))

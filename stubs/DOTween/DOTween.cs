@@ -36,44 +36,17 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset = 0, Linear = 1, InQuad = 5, OutQuad = 6, InOutQuad = 7 }
+    public enum Ease { Linear = 1, OutQuad = 6 }
 
     public abstract class Tween
     {
         public TweenCallback onComplete;
-        public TweenCallback onUpdate;
         internal float m_Duration;
         internal float m_Elapsed;
         internal Ease m_Ease = Ease.OutQuad;
         internal bool m_Active = true;
 
-        public float Duration() => m_Duration;
-        public float Elapsed() => m_Elapsed;
-        public bool IsActive() => m_Active;
-        public bool IsComplete() => !m_Active && m_Elapsed >= m_Duration;
-
-        public void Kill(bool complete = false)
-        {
-            if (!m_Active) return;
-            if (complete)
-            {
-                m_Elapsed = m_Duration;
-                Apply(1);
-                onComplete?.Invoke();
-            }
-            m_Active = false;
-        }
-
-        internal float Eased(float p)
-        {
-            switch (m_Ease)
-            {
-                case Ease.Linear: return p;
-                case Ease.InQuad: return p * p;
-                case Ease.InOutQuad: return p < 0.5f ? 2 * p * p : -1 + (4 - 2 * p) * p;
-                default: return -p * (p - 2);
-            }
-        }
+        internal float Eased(float p) => m_Ease == Ease.Linear ? p : -p * (p - 2);
 
         internal abstract void Apply(float position);
 
@@ -83,7 +56,6 @@ namespace DG.Tweening
             m_Elapsed = Math.Min(m_Elapsed + dt, m_Duration);
             float p = m_Duration <= 0 ? 1 : m_Elapsed / m_Duration;
             Apply(p);
-            onUpdate?.Invoke();
             if (p >= 1)
             {
                 m_Active = false;
@@ -178,8 +150,6 @@ namespace DG.Tweening
             }
         }
 
-        public static int TotalPlayingTweens() => s_Tweens.Count;
-
         internal static TweenerCore<T, T, TOptions> Make<T, TOptions>(DOGetter<T> getter, DOSetter<T> setter, T start, T end, float duration, Func<T, T, float, T> evaluate) where TOptions : struct
         {
             var tween = new TweenerCore<T, T, TOptions> { getter = getter, setter = setter, startValue = start, endValue = end, m_Duration = duration, m_Evaluate = evaluate };
@@ -206,12 +176,6 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
             t.m_Ease = ease;
-            return t;
-        }
-
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onComplete = action;
             return t;
         }
     }

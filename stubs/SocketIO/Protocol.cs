@@ -118,16 +118,9 @@ namespace SocketIO
         }
     }
 
+    /// <summary>The client makes one and calls nothing on it.</summary>
     public class Parser
     {
-        /// <summary>The event's name: the first element of an event packet's JSON array.</summary>
-        public string ParseEventName(string json)
-        {
-            if (json == null) return null;
-            int a = json.IndexOf('"');
-            int b = a < 0 ? -1 : json.IndexOf('"', a + 1);
-            return b < 0 ? null : json.Substring(a + 1, b - a - 1);
-        }
     }
 
     public class Ack

@@ -18,9 +18,7 @@ namespace Spine
             m_Duration = duration;
         }
 
-        public int TrackIndex { get; internal set; }
         public bool Loop { get; internal set; }
-        public float TrackTime => m_Time;
         public override string ToString() => m_Name;
     }
 
@@ -39,12 +37,10 @@ namespace Spine
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             float duration = m_Durations.TryGetValue(animationName, out var d) ? d : 1f;
-            var entry = new TrackEntry(animationName, duration) { TrackIndex = trackIndex, Loop = loop };
+            var entry = new TrackEntry(animationName, duration) { Loop = loop };
             m_Tracks[trackIndex] = entry;
             return entry;
         }
-
-        public TrackEntry GetCurrent(int trackIndex) => m_Tracks.TryGetValue(trackIndex, out var e) ? e : null;
 
         public void Update(float delta)
         {

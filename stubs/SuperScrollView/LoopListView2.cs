@@ -24,7 +24,6 @@ namespace Calveno.UI.SuperScrollView
         private int _count;
         private float _scroll;
 
-        public int ItemTotalCount => _count;
         public IEnumerable<LoopListViewItem2> ShownItems => _shown.Select(p => p.Value);
 
         RectTransform Rect => (RectTransform)transform;

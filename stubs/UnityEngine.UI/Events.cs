@@ -22,7 +22,6 @@ namespace UnityEngine.Events
 
         protected void Remove(Delegate call) => m_Calls.Remove(call);
         public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetListenerCount() => m_Calls.Count;
         protected Delegate[] Calls() => m_Calls.ToArray();
     }
 

@@ -42,12 +42,10 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public virtual void SetNativeSize() { }
-        public virtual void SetAllDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -57,7 +55,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public float fillAmount { get; set; } = 1;
 
         /// <summary>The sprite's pixel size.</summary>
         public override void SetNativeSize()
@@ -72,7 +69,6 @@ namespace UnityEngine.UI
 
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
     public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
 
     public class Text : MaskableGraphic
     {
@@ -86,13 +82,11 @@ namespace UnityEngine.UI
 
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool supportRichText { get; set; } = true;
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public VerticalWrapMode verticalOverflow { get; set; }
         public float lineSpacing { get; set; } = 1;
-        public bool resizeTextForBestFit { get; set; }
 
         /// <summary>A plain measure: half the font size a character, one font size a line.</summary>
         public float preferredWidth => (text ?? "").Split('\n').Max(l => l.Length) * fontSize * 0.5f;
@@ -105,7 +99,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1, -1);
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public class Outline : Shadow { }
@@ -184,8 +177,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
@@ -225,11 +216,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public Text textComponent;
         private string m_Text = "";
 
@@ -313,13 +300,6 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<string> options) => AddOptions(options.Select(o => new OptionData(o)).ToList());
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
 
         public void RefreshShownValue()
         {
@@ -412,10 +392,6 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; }
-        public bool childForceExpandHeight { get; set; }
-        public bool childControlWidth { get; set; }
-        public bool childControlHeight { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup

@@ -61,7 +61,6 @@ namespace UnityEngine
 
         /// <summary>The index of the scene last built, -1 before any.</summary>
         public static int LoadedScene { get; private set; } = -1;
-        public static bool IsPaused => s_Paused;
 
         public static void RegisterScene(int index, Action build) => s_Scenes[index] = build;
 
@@ -279,11 +278,11 @@ namespace UnityEngine
         }
 
         /// <summary>SendMessage: a method of that name with the value, or with no argument.</summary>
-        internal static bool Send(Component c, string name, object value, bool allowNoArg)
+        internal static bool Send(Component c, string name, object value)
         {
             var method = FindMethod(c.GetType(), name, 1);
             object[] args = new[] { value };
-            if (method == null && allowNoArg)
+            if (method == null)
             {
                 method = FindMethod(c.GetType(), name, 0);
                 args = null;

@@ -22,8 +22,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID() => m_InstanceID;
-
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -270,14 +268,12 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
             foreach (var c in m_Components.ToArray())
             {
-                if (!c.m_Destroyed && Engine.Send(c, methodName, value, true))
+                if (!c.m_Destroyed && Engine.Send(c, methodName, value))
                 {
                     received = true;
                 }

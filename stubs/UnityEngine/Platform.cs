@@ -13,12 +13,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static float unscaledTime => time;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)(DateTime.Now - s_Start).TotalSeconds;
-        static DateTime s_Start = DateTime.Now;
 
         internal static void Advance(float dt)
         {
@@ -44,13 +40,11 @@ namespace UnityEngine
         public static bool autorotateToLandscapeRight { get; set; } = true;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
-        public static bool fullScreen { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
 
         internal static void Reset()
@@ -63,9 +57,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -79,7 +71,6 @@ namespace UnityEngine
     public static class Input
     {
         static Touch[] s_Touches = new Touch[0];
-        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
         static int s_KeyFrame = -1;
@@ -90,8 +81,6 @@ namespace UnityEngine
         public static int touchCount => s_Touches.Length;
         public static Touch[] touches => s_Touches.ToArray();
         public static Touch GetTouch(int index) => s_Touches[index];
-        public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => KeysThisFrame(s_Down).Any();
 
         /// <summary>Host: the touches of the coming frames.</summary>
         public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
@@ -105,35 +94,22 @@ namespace UnityEngine
                 s_Up.Clear();
                 s_KeyFrame = Time.frameCount + 1;
             }
-            if (down)
-            {
-                s_Held.Add(key);
-                s_Down.Add(key);
-            }
-            else
-            {
-                s_Held.Remove(key);
-                s_Up.Add(key);
-            }
+            (down ? s_Down : s_Up).Add(key);
         }
 
         static IEnumerable<KeyCode> KeysThisFrame(HashSet<KeyCode> set) => s_KeyFrame == Time.frameCount ? set : Enumerable.Empty<KeyCode>();
-        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => KeysThisFrame(s_Down).Contains(key);
         public static bool GetKeyUp(KeyCode key) => KeysThisFrame(s_Up).Contains(key);
 
         internal static void Reset()
         {
             s_Touches = new Touch[0];
-            s_Held.Clear();
             s_Down.Clear();
             s_Up.Clear();
             mousePosition = Vector3.zero;
             gyro = new Gyroscope();
         }
     }
-
-    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11 }
 
     public static class Application
     {
@@ -158,8 +134,6 @@ namespace UnityEngine
         public static string dataPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
         /// <summary>Set by the host.</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isMobilePlatform => false;
 
         internal static void Reset()
         {
@@ -170,7 +144,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
         public static void LogError(object message) => Console.WriteLine(message);
         public static void LogException(Exception exception) => Console.WriteLine(exception);
     }
@@ -178,9 +151,6 @@ namespace UnityEngine
     /// <summary>An orthographic camera: screen pixels map one to one onto world units around it.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
-        public float orthographicSize = 540;
-
         public static Camera main
         {
             get
@@ -217,22 +187,6 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public float scaleFactor { get; set; } = 1;
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas found = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null) found = c;
-                }
-                return found;
-            }
-        }
-        public bool isRootCanvas => rootCanvas == this;
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -288,7 +242,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
     }
 
     public class YieldInstruction { }
@@ -301,21 +254,6 @@ namespace UnityEngine
     {
         internal readonly float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
     }
 
     public class AsyncOperation : YieldInstruction
@@ -334,21 +272,11 @@ namespace UnityEngine
         public HeaderAttribute(string header) { this.header = header; }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute
-    {
-        public readonly string tooltip;
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-    }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
     {
         public AddComponentMenu(string menuName) { }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement

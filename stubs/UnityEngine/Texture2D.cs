@@ -123,8 +123,6 @@ namespace UnityEngine
 
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
-        public bool didUpdateThisFrame => isPlaying;
-        public int videoRotationAngle => 0;
 
         public void Play()
         {
@@ -133,7 +131,6 @@ namespace UnityEngine
             height = m_RequestedHeight;
         }
 
-        public void Pause() => isPlaying = false;
         public void Stop() => isPlaying = false;
     }
 }

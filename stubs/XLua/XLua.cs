@@ -16,8 +16,8 @@ using RealStatePtr = System.IntPtr;
 
 namespace XLua
 {
-    public enum GenFlag { No = 0, GCOptimize = 1 }
-    public enum HotfixFlag { Stateless = 0, Stateful = 1, ValueTypeBoxing = 2, IgnoreProperty = 4, IgnoreNotPublic = 8, Inline = 16, IntKey = 32, AdaptByDelegate = 64, IgnoreCompilerGenerated = 128, NoBaseProxy = 256 }
+    public enum GenFlag { No = 0 }
+    public enum HotfixFlag { Stateless = 0 }
 
     public class LuaCallCSharpAttribute : Attribute
     {
@@ -910,7 +910,6 @@ return wrap,
 
     public static class Utils
     {
-        public const int OBJ_META_IDX = 0;
         public const int METHOD_IDX = 1;
         public const int GETTER_IDX = 2;
         public const int SETTER_IDX = 3;
