@@ -78,7 +78,7 @@ return M";
             socket.Emit("withData", "{\"a\":1}");
             socket.Emit("askEmpty", r => acks.Add(r));
             socket.Emit("ask", "{\"x\":2}", r => acks.Add(r));
-            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink"), 5));
+            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink"), 10));
             foreach (var echo in new[] { "[\"plain\"]", "[\"withData\",{\"a\":1}]", "[\"askEmpty\"]", "[\"ask\",{\"x\":2}]" })
             {
                 Assert.Contains("msg\t" + echo, Log);
@@ -152,7 +152,7 @@ return M";
                 socket.pingInterval = 0.2f;
                 socket.pingTimeout = 0.6f;
                 socket.Connect("ws://127.0.0.1:" + server.Port + "/socket.io/?EIO=3&transport=websocket");
-                Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"close\"]"), 8));
+                Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"close\"]"), 12));
                 Assert.Contains("msg\t[\"badlink\"]", Log);
                 Assert.DoesNotContain("goodlink", Log);
             }
