@@ -671,12 +671,30 @@ return wrap,
                 return null;
             }
             var function = new LuaFunctionRef(RefAt(s, index), env);
+            Func<LuaFunctionRef, Delegate> factory;
+            lock (delegateFactories)
+            {
+                if (!delegateFactories.TryGetValue(type, out factory))
+                {
+                    delegateFactories[type] = factory = DelegateFactory(type);
+                }
+            }
+            return factory(function);
+        }
+
+        static readonly Dictionary<Type, Func<LuaFunctionRef, Delegate>> delegateFactories = new Dictionary<Type, Func<LuaFunctionRef, Delegate>>();
+
+        /// <summary>Compiled once a delegate type: makes a T that calls the function and converts its first result.</summary>
+        static Func<LuaFunctionRef, Delegate> DelegateFactory(Type type)
+        {
+            var function = Expression.Parameter(typeof(LuaFunctionRef), "function");
             var invoke = type.GetMethod("Invoke");
             var parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
             var args = Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object))));
-            Expression body = Expression.Call(Expression.Constant(function), typeof(LuaFunctionRef).GetMethod("Call"), args, Expression.Constant(invoke.ReturnType, typeof(Type)));
+            Expression body = Expression.Call(function, typeof(LuaFunctionRef).GetMethod("Call"), args, Expression.Constant(invoke.ReturnType, typeof(Type)));
             body = invoke.ReturnType == typeof(void) ? Expression.Block(typeof(void), body) : (Expression)Expression.Convert(body, invoke.ReturnType);
-            return Expression.Lambda(type, body, parameters).Compile();
+            var make = Expression.Lambda(type, body, parameters);
+            return Expression.Lambda<Func<LuaFunctionRef, Delegate>>(make, function).Compile();
         }
 
         public bool Assignable<T>(RealStatePtr L, int index) => Assignable(L, index, typeof(T));

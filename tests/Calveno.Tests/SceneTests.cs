@@ -118,7 +118,7 @@ return S");
         [Fact]
         public void LuaTableSeenAsIListThroughTheBridges()
         {
-            var env = XLuaManager.Instance.luaEnv;
+            var env = new LuaEnv();
             env.Global.Set("csList", new List<object> { "x", "y" });
             env.DoString(@"
 function make()

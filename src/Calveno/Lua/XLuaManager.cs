@@ -37,8 +37,6 @@ end }", "XLuaManager")[0];
             _newInstance = helpers.Get<Func<string, bool, LuaTable>>("new");
         }
 
-        public LuaEnv luaEnv => _env;
-
         LuaTable NewInstance(string name, bool fresh)
         {
             try
