@@ -129,9 +129,9 @@ namespace UnityEngine.EventSystems
         {
             if (!t.gameObject.activeInHierarchy) return;
             order++;
-            var group = t.GetComponentInParent<CanvasGroup>();
             var graphic = t.GetComponent<Graphic>();
-            if (graphic != null && graphic.enabled && graphic.raycastTarget && (group == null || group.blocksRaycasts) && t is RectTransform rt)
+            if (graphic != null && graphic.enabled && graphic.raycastTarget && t is RectTransform rt
+                && (t.GetComponentInParent<CanvasGroup>() is var group && (group == null || group.blocksRaycasts)))
             {
                 var canvas = t.GetComponentInParent<Canvas>();
                 if (canvas != null)

@@ -85,7 +85,6 @@ return wrap,
         internal readonly object luaLock = new object();
         internal bool disposed;
         internal int wrapRef;
-        internal int getRef;
         internal int setRef;
         int searcherRef;
         readonly List<CustomLoader> loaders = new List<CustomLoader>();
@@ -123,10 +122,8 @@ return wrap,
             searcherRef = state.Ref(LuaRegistry.Index);
             errorFuncRef = state.Ref(LuaRegistry.Index);
             setRef = state.Ref(LuaRegistry.Index);
-            getRef = state.Ref(LuaRegistry.Index);
-            wrapRef = state.Ref(LuaRegistry.Index);
-            state.RawGetInteger(LuaRegistry.Index, getRef);
             state.SetField((int)LuaRegistry.Index, "xlua_pget");
+            wrapRef = state.Ref(LuaRegistry.Index);
             translator.Init();
 
             var register = AppDomain.CurrentDomain.GetAssemblies()
