@@ -201,7 +201,7 @@ return wrap,
             {
                 int oldTop = state.GetTop();
                 int errFunc = LuaDLL.Lua.load_error_func(L, errorFuncRef);
-                if (state.LoadBuffer(Encoding.UTF8.GetBytes(chunk), chunkName) != LuaStatus.OK || state.PCall(0, -1, errFunc) != LuaStatus.OK)
+                if (state.LoadBuffer(Encoding.UTF8.GetBytes(chunk), chunkName) != LuaStatus.OK || LuaDLL.Lua.lua_pcall(L, 0, -1, errFunc) != 0)
                 {
                     ThrowExceptionFromError(oldTop);
                 }
@@ -342,7 +342,7 @@ return wrap,
                 LuaDLL.Lua.lua_getref(L, luaReference);
                 luaEnv.translator.Push(L, key);
                 luaEnv.translator.Push(L, value);
-                if (state.PCall(3, 0, 0) != LuaStatus.OK)
+                if (LuaDLL.Lua.lua_pcall(L, 3, 0, 0) != 0)
                 {
                     luaEnv.ThrowExceptionFromError(oldTop);
                 }
@@ -991,7 +991,22 @@ namespace XLua.LuaDLL
         public static int lua_gettop(RealStatePtr L) => S(L).GetTop();
         public static bool lua_isfunction(RealStatePtr L, int index) => S(L).IsFunction(index);
         public static bool lua_isnil(RealStatePtr L, int index) => S(L).IsNil(index);
-        public static int lua_pcall(RealStatePtr L, int nArgs, int nResults, int errfunc) => (int)S(L).PCall(nArgs, nResults, errfunc);
+        /// <summary>
+        /// Runs in a finally block, where Mono holds back Thread.Abort (SocketIO aborts its queue
+        /// thread), so an abort is raised only once the call is back in C#, never across Lua's frames.
+        /// </summary>
+        public static int lua_pcall(RealStatePtr L, int nArgs, int nResults, int errfunc)
+        {
+            int status = 0;
+            try
+            {
+            }
+            finally
+            {
+                status = (int)S(L).PCall(nArgs, nResults, errfunc);
+            }
+            return status;
+        }
         public static void lua_pop(RealStatePtr L, int amount) => S(L).Pop(amount);
         public static void lua_pushstring(RealStatePtr L, string str) => S(L).PushBuffer(Encoding.UTF8.GetBytes(str ?? ""));
         public static void lua_pushvalue(RealStatePtr L, int index) => S(L).PushCopy(index);
@@ -1024,7 +1039,7 @@ namespace XLua.LuaDLL
             s.GetField((int)LuaRegistry.Index, "xlua_pget");
             s.PushCopy(idx);
             s.PushCopy(-3);
-            int status = (int)s.PCall(2, 1, 0);
+            int status = lua_pcall(L, 2, 1, 0);
             s.Remove(-2);
             return status;
         }

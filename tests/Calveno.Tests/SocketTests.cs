@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Calveno.Lua;
 using UnityEngine;
@@ -69,8 +70,8 @@ return M";
             socket.pingInterval = 0.3f;
             Assert.True(socket.Connect(url));
             Assert.False(socket.Connect(url));
-            Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"connect\"]"), 5));
-            Assert.Contains("msg\t[\"open\"]", Log);
+            // "connect" (the socket seen open) and "open" (the server's packet) may come in either order
+            Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"connect\"]") && Log.Contains("msg\t[\"open\"]"), 5));
             Assert.NotNull(socket.sid);
 
             var acks = new List<string>();
@@ -78,11 +79,9 @@ return M";
             socket.Emit("withData", "{\"a\":1}");
             socket.Emit("askEmpty", r => acks.Add(r));
             socket.Emit("ask", "{\"x\":2}", r => acks.Add(r));
-            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink"), 10));
-            foreach (var echo in new[] { "[\"plain\"]", "[\"withData\",{\"a\":1}]", "[\"askEmpty\"]", "[\"ask\",{\"x\":2}]" })
-            {
-                Assert.Contains("msg\t" + echo, Log);
-            }
+            // the server echoes each event back; events reach Lua one per frame
+            var echoes = new[] { "[\"plain\"]", "[\"withData\",{\"a\":1}]", "[\"askEmpty\"]", "[\"ask\",{\"x\":2}]" };
+            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink") && echoes.All(e => Log.Contains("msg\t" + e)), 10));
             Assert.Equal(new[] { "[]", "[{\"x\":2}]" }, acks);
             Assert.InRange(socket.GetLatency(), 0, 1000);
             Assert.True(socket.LatencyStatus());
@@ -153,6 +152,8 @@ return M";
                 socket.pingTimeout = 0.6f;
                 socket.Connect("ws://127.0.0.1:" + server.Port + "/socket.io/?EIO=3&transport=websocket");
                 Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"close\"]"), 12));
+                // websocket-sharp refuses a send on the closed connection; the socket logs it
+                socket.Emit("late");
                 Assert.Contains("msg\t[\"badlink\"]", Log);
                 Assert.DoesNotContain("goodlink", Log);
             }

@@ -207,6 +207,12 @@ namespace Calveno.Net
             {
                 ZLog.Error(ex.ToString());
             }
+            catch (InvalidOperationException ex)
+            {
+                // websocket-sharp's Send throws once the connection is no longer open, which the
+                // ping thread can meet just after a close.
+                ZLog.Error(ex.ToString());
+            }
         }
 
         /// <summary>
@@ -359,8 +365,9 @@ namespace Calveno.Net
                 }
                 _thPinging = true;
                 _thPong = false;
-                EmitPacket(new Packet(EnginePacketType.PING));
+                // Stamped before the send, so a fast pong never measures from an older stamp.
                 _pingStart = DateTime.Now;
+                EmitPacket(new Packet(EnginePacketType.PING));
                 while (ws != null && ws.IsConnected && _thPinging && DateTime.Now.Subtract(_pingStart).TotalMilliseconds < pingTimeoutLong)
                 {
                     if (DateTime.Now.Subtract(_pingStart).TotalMilliseconds > pingIntervalLong)
