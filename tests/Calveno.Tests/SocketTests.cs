@@ -90,10 +90,13 @@ return M";
             Engine.Pause(true);
             socket.Emit("paused");
             Assert.True(Wait(() => Log.Contains("msg\t[\"paused\"]")));
+            // Close ends the queue thread's loop, so resuming aborts no thread that is ending
+            // (Mono on arm64 can crash when an abort meets a thread on its way out)
+            socket.Close();
+            Thread.Sleep(200);
             Engine.Pause(false);
 
             // after the disconnect packets the server no longer answers this socket
-            socket.Close();
             socket.Emit("afterClose");
             Engine.RunUntil(() => false, 0.5f);
             Assert.DoesNotContain("afterClose", Log);
