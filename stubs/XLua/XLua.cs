@@ -102,6 +102,9 @@ return wrap,
         public LuaEnv()
         {
             state = new KeraLua.Lua(true);
+            // only Dispose closes the state, as in xLua: a finalizer's lua_close at exit runs __gc
+            // metamethods into a runtime already torn down
+            GC.SuppressFinalize(state);
             L = state.Handle;
             translator = new ObjectTranslator(this);
             ObjectTranslatorPool.Instance.Add(L, translator);

@@ -164,13 +164,15 @@ namespace Calveno.Tests
             var file = Http.Get(_base + "data.bin");
             file.dataType = HttpDataType.DOWNLOAD_FILE;
             file.group = "file";
-            // progress reports and the completion share one response, read when each callback runs
-            file.AddBody("path", target).AddBody("progress", true).Get(r => progress.Add(r.progress));
+            // progress reports and the completion share one response, read when each callback runs;
+            // status 0 is the completion, which comes once the file is closed
+            long fileStatus = 1;
+            file.AddBody("path", target).AddBody("progress", true).Get(r => { progress.Add(r.progress); fileStatus = r.status; });
             var plain = Http.Get(_base + "data.bin");
             plain.dataType = HttpDataType.DOWNLOAD_FILE;
             plain.group = "plain";
             plain.Get(Keep(got));
-            Assert.True(Engine.RunUntil(() => got.Count == 2 && progress.Count > 0, 10));
+            Assert.True(Engine.RunUntil(() => got.Count == 2 && fileStatus == 0, 10));
 
             var sprite = (Sprite)_responses.First(r => r.data is Sprite).data;
             Assert.Equal(new Rect(0, 0, 8, 4), sprite.rect);
