@@ -1,6 +1,7 @@
 // Stand-in for xLua over KeraLua (real Lua 5.4): LuaEnv, LuaBase/LuaTable, the C API calls the
 // project and the generated wraps make (LuaDLL.Lua), the ObjectTranslator and its pool, Utils'
-// wrap registration and the attributes. No Lua error unwinds through a C# frame: a C# function
+// wrap registration and the attributes. CS.A.B reaches any loaded class, by reflection where no
+// wrap registers it, and typeof(CS.A.B) gives its System.Type. No Lua error unwinds through a C# frame: a C# function
 // called from Lua returns normally, and luaL_error hands its message to a Lua-side wrapper that
 // raises it; C# calls into Lua run protected.
 using System;
@@ -67,6 +68,7 @@ local function ns(path)
     end})
 end
 CS = ns(nil)
+typeof = function(t) return t.UnderlyingSystemType end
 print = function(...)
     local parts = {}
     for i = 1, select('#', ...) do parts[i] = tostring((select(i, ...))) end
@@ -173,9 +175,9 @@ return wrap,
         int CsFind(RealStatePtr ptr)
         {
             string name = LuaDLL.Lua.lua_tostring(ptr, 1);
-            if (!translator.PushClass(name))
+            if (!translator.PushClass(ptr, name))
             {
-                state.PushNil();
+                KeraLua.Lua.FromIntPtr(ptr).PushNil();
             }
             return 1;
         }
@@ -481,32 +483,51 @@ return wrap,
             }
         }
 
+        /// <summary>
+        /// Makes the class table: UnderlyingSystemType is the type (for typeof), its static members
+        /// and nested types are read and written by reflection, and calling it runs creator, or
+        /// else the constructor the arguments fit.
+        /// </summary>
         internal void RegisterClass(Type type, LuaDLL.lua_CSFunction creator)
         {
             BeginRegister(type);
+            var reg = current;
             S.NewTable();
+            Push(env.L, type);
+            S.SetField(-2, "UnderlyingSystemType");
             S.NewTable();
-            env.PushCSFunction(creator);
+            env.PushCSFunction(p => StaticIndex(p, type));
+            S.SetField(-2, "__index");
+            env.PushCSFunction(p => StaticNewIndex(p, type));
+            S.SetField(-2, "__newindex");
+            env.PushCSFunction(creator ?? (p => Invoke(p, Resolve(type.GetConstructors(), p, 2), null, 2, type.Name + " constructor")));
             S.SetField(-2, "__call");
             S.SetMetaTable(-2);
-            current.classRef = S.Ref(LuaRegistry.Index);
+            reg.classRef = S.Ref(LuaRegistry.Index);
         }
 
-        /// <summary>Pushes the class table of a wrapped type of that full name.</summary>
-        internal bool PushClass(string fullName)
+        /// <summary>Pushes the class table of the loaded type of that full name; a wrapped type goes through its wrap.</summary>
+        internal bool PushClass(RealStatePtr L, string fullName)
         {
-            var type = delayWraps.Keys.Concat(registrations.Keys).FirstOrDefault(t => t.FullName == fullName);
+            var type = delayWraps.Keys.Concat(registrations.Keys).FirstOrDefault(t => t.FullName == fullName)
+                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, false)).FirstOrDefault(t => t != null);
             if (type == null)
             {
                 return false;
             }
+            PushClass(L, type);
+            return true;
+        }
+
+        void PushClass(RealStatePtr L, Type type)
+        {
             EnsureRegistered(type);
             if (!registrations.TryGetValue(type, out var reg) || reg.classRef < 0)
             {
-                return false;
+                RegisterClass(type, null);
+                reg = registrations[type];
             }
-            S.RawGetInteger(LuaRegistry.Index, reg.classRef);
-            return true;
+            LuaDLL.Lua.lua_getref(L, reg.classRef);
         }
 
         IEnumerable<Registration> Chain(Type type)
@@ -728,6 +749,7 @@ return wrap,
         // ---- the userdata metatable ----
 
         const BindingFlags Members = BindingFlags.Public | BindingFlags.Instance;
+        const BindingFlags Statics = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 
         int Index(RealStatePtr L)
         {
@@ -766,54 +788,131 @@ return wrap,
             }
             if (type.GetMethods(Members).Any(m => m.Name == key))
             {
-                string id = type.FullName + "." + key;
-                if (!reflectedMethods.TryGetValue(id, out int fref))
-                {
-                    env.PushCSFunction(p => CallMethod(p, type, key));
-                    reflectedMethods[id] = fref = s.Ref(LuaRegistry.Index);
-                }
-                s.RawGetInteger(LuaRegistry.Index, fref);
+                PushMethod(L, type.FullName + "." + key, p => CallMethod(p, type, key));
                 return 1;
             }
             s.PushNil();
             return 1;
         }
 
+        void PushMethod(RealStatePtr L, string id, LuaDLL.lua_CSFunction call)
+        {
+            if (!reflectedMethods.TryGetValue(id, out int fref))
+            {
+                env.PushCSFunction(call);
+                reflectedMethods[id] = fref = S.Ref(LuaRegistry.Index);
+            }
+            LuaDLL.Lua.lua_getref(L, fref);
+        }
+
+        /// <summary>Lua's arguments from first on; an optional parameter that Lua left out takes its default.</summary>
         object[] Arguments(RealStatePtr L, ParameterInfo[] parameters, int first)
         {
+            int top = LuaDLL.Lua.lua_gettop(L);
             var args = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
             {
-                args[i] = GetObject(L, first + i, parameters[i].ParameterType);
+                args[i] = first + i > top && parameters[i].IsOptional ? Type.Missing : GetObject(L, first + i, parameters[i].ParameterType);
             }
             return args;
         }
 
-        int CallMethod(RealStatePtr L, Type type, string name)
+        /// <summary>
+        /// The overload that Lua's arguments from first on fit, by their number and types, with any
+        /// parameters left over optional; the one with the fewest parameters wins.
+        /// </summary>
+        MethodBase Resolve(IEnumerable<MethodBase> overloads, RealStatePtr L, int first)
         {
-            object self = FastGetCSObj(L, 1);
-            int count = LuaDLL.Lua.lua_gettop(L) - 1;
-            var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == name && !m.IsGenericMethod
-                && m.GetParameters().Length == count && m.GetParameters().Select((p, i) => Assignable(L, i + 2, p.ParameterType)).All(ok => ok));
-            if (self == null || method == null)
+            int count = LuaDLL.Lua.lua_gettop(L) - first + 1;
+            return overloads.Where(m => !m.IsGenericMethodDefinition)
+                .Select(m => (method: m, parameters: m.GetParameters()))
+                .Where(m => m.parameters.Length >= count && m.parameters.Skip(count).All(p => p.IsOptional)
+                    && m.parameters.Take(count).Select((p, i) => Assignable(L, first + i, p.ParameterType)).All(ok => ok))
+                .OrderBy(m => m.parameters.Length)
+                .Select(m => m.method)
+                .FirstOrDefault();
+        }
+
+        int Invoke(RealStatePtr L, MethodBase method, object self, int first, string name)
+        {
+            if (method == null)
             {
-                return LuaDLL.Lua.luaL_error(L, "invalid arguments to " + type.Name + "." + name);
+                return LuaDLL.Lua.luaL_error(L, "invalid arguments to " + name);
             }
             object result;
             try
             {
-                result = method.Invoke(self, Arguments(L, method.GetParameters(), 2));
+                var args = Arguments(L, method.GetParameters(), first);
+                result = method is ConstructorInfo constructor ? constructor.Invoke(args) : method.Invoke(self, args);
             }
             catch (TargetInvocationException e)
             {
                 return LuaDLL.Lua.luaL_error(L, "c# exception:" + e.InnerException);
             }
-            if (method.ReturnType == typeof(void))
+            if (method is MethodInfo info && info.ReturnType == typeof(void))
             {
                 return 0;
             }
             Push(L, result);
             return 1;
+        }
+
+        int CallMethod(RealStatePtr L, Type type, string name)
+        {
+            object self = FastGetCSObj(L, 1);
+            var method = self == null ? null : Resolve(type.GetMethods(Members).Where(m => m.Name == name), L, 2);
+            return Invoke(L, method, self, 2, type.Name + "." + name);
+        }
+
+        // ---- class tables: static members by reflection ----
+
+        int StaticIndex(RealStatePtr L, Type type)
+        {
+            string key = LuaDLL.Lua.lua_tostring(L, 2);
+            var field = key == null ? null : type.GetField(key, Statics);
+            var property = key == null ? null : type.GetProperty(key, Statics, null, null, Type.EmptyTypes, null);
+            var nested = key == null ? null : type.GetNestedType(key);
+            if (field != null)
+            {
+                Push(L, field.GetValue(null));
+            }
+            else if (property != null && property.CanRead)
+            {
+                Push(L, property.GetValue(null, null));
+            }
+            else if (key != null && type.GetMethods(Statics).Any(m => m.Name == key))
+            {
+                PushMethod(L, type.FullName + "::" + key, p => Invoke(p, Resolve(type.GetMethods(Statics).Where(m => m.Name == key), p, 1), null, 1, type.Name + "." + key));
+            }
+            else if (nested != null)
+            {
+                PushClass(L, nested);
+            }
+            else
+            {
+                KeraLua.Lua.FromIntPtr(L).PushNil();
+            }
+            return 1;
+        }
+
+        int StaticNewIndex(RealStatePtr L, Type type)
+        {
+            string key = LuaDLL.Lua.lua_tostring(L, 2);
+            var field = key == null ? null : type.GetField(key, Statics);
+            var property = key == null ? null : type.GetProperty(key, Statics, null, null, Type.EmptyTypes, null);
+            if (field != null && !field.IsInitOnly && !field.IsLiteral)
+            {
+                field.SetValue(null, GetObject(L, 3, field.FieldType));
+            }
+            else if (property != null && property.CanWrite)
+            {
+                property.SetValue(null, GetObject(L, 3, property.PropertyType), null);
+            }
+            else
+            {
+                return LuaDLL.Lua.luaL_error(L, "no static field " + key + " in " + type.Name);
+            }
+            return 0;
         }
 
         int NewIndex(RealStatePtr L)

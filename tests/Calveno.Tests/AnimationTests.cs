@@ -7,43 +7,50 @@ using Xunit;
 
 namespace Calveno.Tests
 {
-    public class AnimationTests : EngineTest
+    public class AnimationTests : LuaTest
     {
         static void Seconds(float s) => Engine.Frames((int)System.Math.Round(s / 0.1f), 0.1f);
 
         [Fact]
         public void TweensRunOnTheFramesWithTheirCallbacks()
         {
-            var t = new GameObject("t").transform;
-            int done = 0;
-            AnimationUtils.DOScale(t, 0.5f, 2, 1, () => done++);
-            Assert.Equal(Vector3.one * 0.5f, t.localScale);
-            var f = new GameObject("f").transform;
-            AnimationUtils.DOFade(f, 0, 1, () => done++);
-            var g = new GameObject("g").transform;
-            AnimationUtils.DOFade(g, 0.2f, 1, 1);
-            t.localPosition = new Vector3(3, 0, 0);
-            AnimationUtils.DOLocalMoveY(t, 100, 1, () => done++);
-            var p = new GameObject("p").transform;
-            AnimationUtils.DOPunchPosition(p, 10, 0, 0, 1);
-            float linear = 0, eased = 0;
-            AnimationUtils.To(() => linear, v => linear = v, 10, 1, () => done++);
-            AnimationUtils.To(v => eased = v, 0, 10, 1);
+            var script = Script("tweens", @"
+local M = { done = 0, linear = 0, eased = 0 }
+local A = CS.Calveno.Ani.AnimationUtils
+local function made(name) return CS.UnityEngine.GameObject(name).transform end
+function M:Play()
+    local count = function() self.done = self.done + 1 end
+    local t = made('t')
+    A.DOScale(t, 0.5, 2, 1, count)
+    print('scale', t.localScale.x)
+    A.DOFade(made('f'), 0, 1, count)
+    A.DOFade(made('g'), 0.2, 1, 1)
+    t.localPosition = CS.UnityEngine.Vector3(3, 0, 0)
+    A.DOLocalMoveY(t, 100, 1, count)
+    A.DOPunchPosition(made('p'), 10, 0, 0, 1)
+    A.To(function() return self.linear end, function(v) self.linear = v end, 10, 1, count)
+    A.To(function(v) self.eased = v end, 0, 10, 1)
+end
+return M");
+            script.CallLuaFunction("Play", null);
+            Assert.Contains("scale\t0.5", Log);
+            Transform t = GameObject.Find("t").transform, f = GameObject.Find("f").transform, g = GameObject.Find("g").transform, p = GameObject.Find("p").transform;
+            var tweens = script.luaInstance;
 
             Assert.Equal(0.2f, g.GetComponent<CanvasGroup>().alpha);
             Seconds(0.5f);
-            Assert.Equal(5, linear, 3);
-            Assert.Equal(7.5f, eased, 3);
+            Assert.Equal(5, tweens.Get<float>("linear"), 3);
+            Assert.Equal(7.5f, tweens.Get<float>("eased"), 3);
             Assert.True(p.localPosition.x > 1);
-            Assert.Equal(0, done);
+            Assert.Equal(0, tweens.Get<int>("done"));
             Seconds(0.6f);
-            Assert.Equal(4, done);
+            Assert.Equal(4, tweens.Get<int>("done"));
             Assert.Equal(Vector3.one * 2, t.localScale);
             Assert.Equal(0, f.GetComponent<CanvasGroup>().alpha);
             Assert.Equal(1, g.GetComponent<CanvasGroup>().alpha);
             Assert.Equal(new Vector3(3, 100, 0), t.localPosition);
             Assert.Equal(Vector3.zero, p.localPosition);
-            Assert.Equal(10, linear);
+            Assert.Equal(10, tweens.Get<float>("linear"));
         }
 
         [Fact]

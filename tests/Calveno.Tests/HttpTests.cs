@@ -13,7 +13,7 @@ using Xunit;
 namespace Calveno.Tests
 {
     /// <summary>Requests against an HttpListener on 127.0.0.1 that echoes what it received.</summary>
-    public class HttpTests : EngineTest
+    public class HttpTests : LuaTest
     {
         readonly HttpListener _listener = new HttpListener();
         readonly string _base;
@@ -106,23 +106,62 @@ namespace Calveno.Tests
 
         readonly int _mainThread = Thread.CurrentThread.ManagedThreadId;
 
+        const string Client = @"
+local M = { got = {} }
+local Http = CS.Calveno.Net.Http
+local function keep(name)
+    return function(r)
+        M.got[#M.got + 1] = name .. r.status .. '|' .. (r.text or '') .. '|' .. (r.message or '')
+        if name == 'get' then print('get data', r.success, CS.System.Text.Encoding.UTF8:GetString(r.data) == r.text) end
+    end
+end
+function M:Send(base)
+    Http.AddHttpParams('token', 't1')
+    Http.Get(base .. 'echo?x=1'):AddQuery('a', 2):AddQuery('b', 'c'):SetHeader('X-Test', 'yes'):Get(keep('get'))
+    local post = Http.Post(base .. 'echo')
+    post.group = 'post'
+    post:AddBody('name', 'bob'):AddBody('n', 1.5):AddBody('token', 'own'):Post(keep('post'))
+    Http.Post(base .. 'echo'):AddBody('bin', CS.System.Text.Encoding.UTF8:GetBytes('AB')):AddQuery('q', 1):Post(keep('bin'))
+end
+function M:Queue(base)
+    for _, r in ipairs({ { 'slow', 'g' }, { 'echo', 'g', 'next' }, { 'echo', 'h', 'other' } }) do
+        local request = Http.Get(base .. r[1])
+        request.group = r[2]
+        request:Start(keep(r[3] or r[1]))
+    end
+    Http.Get(base .. 'missing'):Get(keep('missing'))
+    -- nothing listens on port 1
+    Http.Request('GET', 'http://127.0.0.1:1/'):Start(keep('down'))
+end
+return M";
+
+        /// <summary>What the script's callbacks kept, in the order they ran.</summary>
+        static List<string> Got(Calveno.UI.LuaMonoBehaviour script)
+        {
+            var kept = script.luaInstance.Get<XLua.LuaTable>("got");
+            var got = new List<string>();
+            while (true)
+            {
+                kept.Get(got.Count + 1, out string entry);
+                if (entry == null)
+                {
+                    return got;
+                }
+                got.Add(entry);
+            }
+        }
+
         [Fact]
         public void GetPostHeadersGroupsAndErrors()
         {
-            var got = new List<string>();
-            Http.AddHttpParams("token", "t1");
-            Http.Get(_base + "echo?x=1").AddQuery("a", 2).AddQuery("b", "c").SetHeader("X-Test", "yes").Get(Keep(got, "get"));
-            var post = Http.Post(_base + "echo");
-            post.group = "post";
-            post.AddBody("name", "bob").AddBody("n", 1.5).AddBody("token", "own").Post(Keep(got, "post"));
-            Http.Post(_base + "echo").AddBody("bin", new byte[] { 65, 66 }).AddQuery("q", 1).Post(Keep(got, "bin"));
-            Assert.True(Engine.RunUntil(() => got.Count == 3, 10));
+            var script = Script("client", Client);
+            script.CallLuaFunction("Send", _base);
+            Assert.True(Engine.RunUntil(() => Got(script).Count == 3, 10));
 
+            var got = Got(script);
             got.Sort();
             Assert.Equal("get0|GET /echo?x=1&a=2&b=c&token=t1 yes |", got[1]);
-            var get = _responses.First(r => r.text.StartsWith("GET"));
-            Assert.Equal(Encoding.UTF8.GetBytes(get.text), (byte[])get.data);
-            Assert.True(get.success);
+            Assert.Contains("get data\ttrue\ttrue", Log);
             Assert.Contains("name=bob&n=1.5&token=own", got[2]);
             Assert.Contains("POST /echo?q=1", got[0]);
             Assert.Contains("name=\"bin\"", got[0]);
@@ -132,19 +171,9 @@ namespace Calveno.Tests
             // pooled requests come back in the default group
             Assert.All(Enumerable.Range(0, 3).Select(i => Http.Get(_base + "echo")), r => Assert.Equal("def", r.group));
 
-            got.Clear();
-            var slow = Http.Get(_base + "slow");
-            slow.group = "g";
-            slow.Start(Keep(got, "slow"));
-            var next = Http.Get(_base + "echo");
-            next.group = "g";
-            next.Start(Keep(got, "next"));
-            var other = Http.Get(_base + "echo");
-            other.group = "h";
-            other.Start(Keep(got, "other"));
-            Http.Get(_base + "missing").Get(Keep(got, "missing"));
-            Http.Request("GET", "http://127.0.0.1:" + FreePort() + "/").Start(Keep(got, "down"));
-            Assert.True(Engine.RunUntil(() => got.Count == 5, 10));
+            script.CallLuaFunction("Queue", _base);
+            Assert.True(Engine.RunUntil(() => Got(script).Count == 8, 10));
+            got = Got(script).Skip(3).ToList();
             Assert.True(got.IndexOf(got.First(g => g.StartsWith("other"))) < got.IndexOf(got.First(g => g.StartsWith("slow"))));
             Assert.True(got.IndexOf(got.First(g => g.StartsWith("slow"))) < got.IndexOf(got.First(g => g.StartsWith("next"))));
             Assert.StartsWith("missing-1||", got.First(g => g.StartsWith("missing")));

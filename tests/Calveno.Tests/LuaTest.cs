@@ -22,6 +22,18 @@ namespace Calveno.Tests
             File.WriteAllText(path, code);
         }
 
+        /// <summary>A script on a LuaMonoBehaviour, as the game runs its Lua; CallLuaFunction runs its functions.</summary>
+        protected Calveno.UI.LuaMonoBehaviour Script(string name, string code)
+        {
+            Module(name, code);
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var script = go.AddComponent<Calveno.UI.LuaMonoBehaviour>();
+            script.LuaFileName = name;
+            go.SetActive(true);
+            return script;
+        }
+
         /// <summary>The host's scene: cameras, an event system and a screen-space canvas.</summary>
         protected Transform Scene()
         {

@@ -33,11 +33,19 @@ namespace Calveno.Tests
             Addressables.Register("ui/Shop", Prefab("ShopPrefab"));
             Addressables.Register("ui/Dialog", Prefab("DialogPrefab", typeof(LuaPopWindow)));
 
-            var shop = PopUpManager.Show("ui/Shop");
-            var content = new GameObject("Card");
-            var card = PopUpManager.Show(content, false, null, false);
-            var empty = PopUpManager.Show(false);
-            var dialog = PopUpManager.Show("ui/Dialog", true, "Dialog");
+            var script = Script("pop", @"
+local M = {}
+local PopUpManager = CS.Calveno.UI.PopUpManager
+function M:Open()
+    self.shop = PopUpManager.Show('ui/Shop')
+    self.card = PopUpManager.Show(CS.UnityEngine.GameObject('Card'), false, nil, false)
+    self.empty = PopUpManager.Show(false)
+    self.dialog = PopUpManager.Show('ui/Dialog', true, 'Dialog')
+end
+return M");
+            script.CallLuaFunction("Open", null);
+            var (shop, card, empty, dialog) = (script.luaInstance.Get<PopUpManager>("shop"), script.luaInstance.Get<PopUpManager>("card"),
+                script.luaInstance.Get<PopUpManager>("empty"), script.luaInstance.Get<PopUpManager>("dialog"));
             // windows still loading stay
             PopUpManager.RemoveAll();
             Engine.Frame();

@@ -32,7 +32,15 @@ namespace Calveno.Tests
 runs = (runs or 0) + 1
 print('scene run', runs)
 local S = {}
-function S:BindGameObject(go, data) print('scene bind', go.name, tostring(data)) end
+function S:BindGameObject(go, data)
+    print('scene bind', go.name, tostring(data))
+    CS.Calveno.ZLog.Info('scene ready')
+    self.scene = go:GetComponent(typeof(CS.Calveno.UI.LuaSceneBehaviour))
+    self.a = self.scene:AddLayer('A')
+    self.scene:AddLayer('B')
+    print('same layer', self.scene:AddLayer('A', 5) == self.a)
+end
+function S:Reload() self.scene:ReLoadScene() end
 function S:OnApplicationQuit() print('scene quit') end
 return S");
             Engine.RegisterScene(0, () => BuildScene());
@@ -40,11 +48,11 @@ return S");
             var first = LuaSceneBehaviour.current;
             Assert.Equal("Boot", first.name);
             Assert.Contains("scene run\t1\nscene bind\tBoot\tnil", Log.Replace("\r", ""));
+            Assert.Contains("<color=#22FF22>scene ready</color>", Log);
 
-            var a = first.AddLayer("A");
-            var b = first.AddLayer("B");
-            Assert.Same(a, first.AddLayer("A", 5));
-            Assert.Same(b, first.GetLayer("B"));
+            var a = first.GetLayer("A");
+            var b = first.GetLayer("B");
+            Assert.Contains("same layer\ttrue", Log);
             Assert.Null(first.GetLayer("C"));
             Assert.Equal(0, a.GetComponent<Canvas>().sortingOrder);
             Assert.Equal(1000, b.GetComponent<Canvas>().sortingOrder);
@@ -55,7 +63,7 @@ return S");
             Assert.Contains("scene quit", Log);
 
             var oldTable = first.luaInstance;
-            first.ReLoadScene();
+            first.CallLuaFunction("Reload", null);
             Assert.True(Engine.RunUntil(() => LuaSceneBehaviour.current != first, 2));
             Assert.False(oldTable.IsRealState);
             Assert.True(first == null);

@@ -44,10 +44,27 @@ namespace Calveno.Tests
         }
 
         const string Net = @"
-local M = {}
+local M = { acked = 0 }
 function M:BindMessage(data) print('msg', data) return 0 end
 function M:OnDestroy() print('socket destroy') end
+function M:Open(url)
+    self.socket = CS.Calveno.Net.SocketIO.newInstance('sock', nil)
+    self.socket:BindLua(self)
+    self.socket.pingInterval = 0.3
+    print('connect', self.socket:Connect(url), self.socket:Connect(url))
+end
+function M:Send()
+    local socket = self.socket
+    socket:Emit('plain')
+    socket:Emit('withData', '{""a"":1}')
+    socket:Emit('askEmpty', function(r) print('ack', r) end)
+    socket:Emit('ask', '{""x"":2}', function(r) print('ack', r) end)
+    -- the server may answer before Emit returns
+    for i = 1, 20 do socket:Emit('burst', function() self.acked = self.acked + 1 end) end
+end
 return M";
+
+        List<string> Acks => Log.Split('\n').Where(l => l.StartsWith("ack\t")).Select(l => l.Substring(4).TrimEnd('\r')).ToList();
 
         static bool Wait(Func<bool> done, int ms = 5000)
         {
@@ -62,27 +79,21 @@ return M";
         [Fact]
         public void ConnectEmitAckPingPauseAndClose()
         {
-            Module("net", Net);
             string url = StartServer();
-            var socket = Socket.newInstance("sock", null);
+            var script = Script("net", Net);
+            script.CallLuaFunction("Open", url);
+            var socket = script.luaInstance.Get<Socket>("socket");
             Assert.Equal("Boot", socket.transform.parent.name);
-            socket.BindLua(XLuaManager.Instance.CreateLuaClass("net"));
-            socket.pingInterval = 0.3f;
-            Assert.True(socket.Connect(url));
-            Assert.False(socket.Connect(url));
+            Assert.Contains("connect\ttrue\tfalse", Log);
             // "connect" (the socket seen open) and "open" (the server's packet) may come in either order
             Assert.True(Engine.RunUntil(() => Log.Contains("msg\t[\"connect\"]") && Log.Contains("msg\t[\"open\"]"), 5));
             Assert.NotNull(socket.sid);
 
-            var acks = new List<string>();
-            socket.Emit("plain");
-            socket.Emit("withData", "{\"a\":1}");
-            socket.Emit("askEmpty", r => acks.Add(r));
-            socket.Emit("ask", "{\"x\":2}", r => acks.Add(r));
+            script.CallLuaFunction("Send", null);
             // the server echoes each event back; events reach Lua one per frame
             var echoes = new[] { "[\"plain\"]", "[\"withData\",{\"a\":1}]", "[\"askEmpty\"]", "[\"ask\",{\"x\":2}]" };
-            Assert.True(Engine.RunUntil(() => acks.Count == 2 && Log.Contains("goodlink") && echoes.All(e => Log.Contains("msg\t" + e)), 10));
-            Assert.Equal(new[] { "[]", "[{\"x\":2}]" }, acks);
+            Assert.True(Engine.RunUntil(() => Acks.Count == 2 && script.luaInstance.Get<int>("acked") == 20 && Log.Contains("goodlink") && echoes.All(e => Log.Contains("msg\t" + e)), 10));
+            Assert.Equal(new[] { "[]", "[{\"x\":2}]" }, Acks);
             Assert.InRange(socket.GetLatency(), 0, 1000);
             Assert.True(socket.LatencyStatus());
 
@@ -103,7 +114,7 @@ return M";
             UnityEngine.Object.Destroy(socket.gameObject);
             Engine.Frame();
             Assert.Contains("socket destroy", Log);
-            Assert.Single(acks, "[]");
+            Assert.Equal(2, Acks.Count);
         }
 
         [Fact]

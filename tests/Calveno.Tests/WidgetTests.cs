@@ -110,6 +110,14 @@ namespace Calveno.Tests
             var atlas = new SpriteAtlas();
             atlas.Add("star", Art(64, 32));
             Addressables.Register("icons", atlas);
+            var script = Script("lang", @"
+local M = {}
+function M:Add(pair)
+    local key, value = pair:match('(.-)=(.*)')
+    CS.Calveno.UI.LanguageManager.Instance:AddSource(key, value)
+end
+function M:Language(brief) CS.Calveno.UI.LanguageManager.Instance:SetLanguage(brief) end
+return M");
             var manager = LanguageManager.Instance;
             var title = new GameObject("title", typeof(Text)).AddComponent<MultiLanguage>();
             title.currentID = "hello";
@@ -122,13 +130,13 @@ namespace Calveno.Tests
             Engine.Frame();
             Assert.Equal("hello", title.GetComponent<Text>().text);
 
-            manager.AddSource("hello", "Hello");
-            manager.AddSource("lv", "Lv {0}");
+            script.CallLuaFunction("Add", "hello=Hello");
+            script.CallLuaFunction("Add", "lv=Lv {0}");
             level.SetText(new[] { "5" });
-            manager.AddSource("icon", "icons@star");
+            script.CallLuaFunction("Add", "icon=icons@star");
             Object.Destroy(gone.gameObject);
             Engine.Frames(2);
-            manager.AddSource("hello", "Hi");
+            script.CallLuaFunction("Add", "hello=Hi");
             Assert.Equal("Hi", title.GetComponent<Text>().text);
             Assert.Equal("Lv 5", level.GetComponent<Text>().text);
             Assert.Equal(64, icon.GetComponent<Image>().sprite.rect.width);
@@ -136,7 +144,7 @@ namespace Calveno.Tests
 
             title.currentID = "lv";
             Assert.Equal("Lv {0}", title.GetComponent<Text>().text);
-            manager.AddSource("hello", "Hey");
+            script.CallLuaFunction("Add", "hello=Hey");
             Assert.Equal("Lv {0}", title.GetComponent<Text>().text);
             Assert.True(manager.HasKey("lv"));
             Assert.False(manager.HasKey("nope"));
@@ -144,10 +152,10 @@ namespace Calveno.Tests
             Assert.Null(manager.GetValue("nope"));
 
             var khmer = new GameObject("kh").AddComponent<LanguageText>();
-            manager.SetLanguage("en");
+            script.CallLuaFunction("Language", "en");
             khmer.text = "\u1781\u17D2\u179A\u17B6";
             Assert.Equal("\u1781\u17D2\u179A\u17B6", khmer.text);
-            manager.SetLanguage("kh");
+            script.CallLuaFunction("Language", "kh");
             Assert.Equal("kh", manager.brief);
             khmer.text = "\u1781\u17D2\u179A\u17B6";
             Assert.Equal("\u11D0", khmer.text);
