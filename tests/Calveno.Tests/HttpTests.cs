@@ -214,18 +214,18 @@ return M";
             var slow = Http.Get(_base + "slowest");
             slow.group = "g";
             slow.Get(Keep(got, "slow"));
+            var queued = Http.Get(_base + "echo");
+            queued.group = "g";
+            queued.Get(Keep(got, "queued"));
             Engine.Frame();
             Application.internetReachability = NetworkReachability.NotReachable;
             Assert.True(Engine.RunUntil(() => got.Count == 1, 3));
             Assert.Equal("slow-1||Cannot connect to destination host", got[0]);
             Assert.Equal(0, Http.NetworkStatus);
+            // back online, the group runs the request that waited behind the failed one
             Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
-            Engine.Frames(70);
-            var again = Http.Get(_base + "echo");
-            again.group = "g";
-            again.Get(Keep(got, "again"));
             Assert.True(Engine.RunUntil(() => got.Count == 2, 5));
-            Assert.StartsWith("again0|GET /echo", got[1]);
+            Assert.StartsWith("queued0|GET /echo", got[1]);
         }
     }
 }

@@ -317,6 +317,10 @@ namespace Calveno.Net {
                 }else {
                     if(_net_offline){
                         _net_offline = false;
+                        // Each group with requests waiting starts its next one.
+                        foreach (var cache in _reqQueue.Values) {
+                            CheckQueue(cache);
+                        }
                     }
                 }
                 _netCheckStamp = 0;

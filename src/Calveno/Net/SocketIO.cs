@@ -519,8 +519,9 @@ namespace Calveno.Net
             {
                 // Ids start at 1 and increase per call. The server's ACK carries the same id back
                 // for matching in HandleMessage.
-                EmitMessage(++_packetId, string.Format("[\"{0}\"]", ev));
-                _ackList.Add(new Ack(_packetId, action));
+                // The ack is pending before the packet leaves, so a fast reply finds it.
+                _ackList.Add(new Ack(++_packetId, action));
+                EmitMessage(_packetId, string.Format("[\"{0}\"]", ev));
             }
         }
 
@@ -549,8 +550,8 @@ namespace Calveno.Net
         {
             if (!_net_offline)
             {
-                EmitMessage(++_packetId, string.Format("[\"{0}\",{1}]", ev, data));
-                _ackList.Add(new Ack(_packetId, action));
+                _ackList.Add(new Ack(++_packetId, action));
+                EmitMessage(_packetId, string.Format("[\"{0}\",{1}]", ev, data));
             }
         }
         /// <summary>
