@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Texture2D and WebCamTexture. Sizes and formats are real; content is
-// blank, since the renderer is not rebuilt: ReadPixels reads the blank screen, EncodeToPNG writes a
-// valid blank PNG of the texture's size, LoadImage reads the size from a PNG header.
+// Stand-in for UnityEngine.Texture2D and WebCamTexture. Sizes and formats are real; the pixels that
+// SetPixel/SetPixels write are kept in memory. Otherwise content is blank, since the renderer is not
+// rebuilt: ReadPixels reads the blank screen, EncodeToPNG writes a valid blank PNG of the texture's
+// size, LoadImage reads the size from a PNG header, and the camera's frames are blank.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -11,6 +12,11 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public TextureFormat format { get; private set; }
+
+        Color[] m_Pixels;
+
+        /// <summary>Row by row from the bottom, as Unity orders them; blank until written.</summary>
+        Color[] pixels => m_Pixels ?? (m_Pixels = new Color[width * height]);
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -25,6 +31,33 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps = true) { }
 
+        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
+
+        public void SetPixels(Color[] colors) => colors.CopyTo(pixels, 0);
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (int row = 0; row < blockHeight; row++)
+            {
+                Array.Copy(pixels, (y + row) * width + x, block, row * blockWidth, blockWidth);
+            }
+            return block;
+        }
+
+        /// <summary>The colour at (u, v), 0 to 1 across the texture, mixed from the four nearest pixels; the edges clamp.</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
+            Color[] near = { Pixel(x0, y0), Pixel(x0 + 1, y0), Pixel(x0, y0 + 1), Pixel(x0 + 1, y0 + 1) };
+            float Lerp(float a, float b, float t) => a + (b - a) * t;
+            float Mix(Func<Color, float> part) => Lerp(Lerp(part(near[0]), part(near[1]), x - x0), Lerp(part(near[2]), part(near[3]), x - x0), y - y0);
+            return new Color(Mix(c => c.r), Mix(c => c.g), Mix(c => c.b), Mix(c => c.a));
+        }
+
+        Color Pixel(int x, int y) => pixels[Math.Max(0, Math.Min(y, height - 1)) * width + Math.Max(0, Math.Min(x, width - 1))];
+
         /// <summary>Reads the size of a PNG; false for anything else.</summary>
         public bool LoadImage(byte[] data)
         {
@@ -35,6 +68,7 @@ namespace UnityEngine
             width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
             height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
             format = data[25] == 6 ? TextureFormat.RGBA32 : TextureFormat.RGB24;
+            m_Pixels = null;
             return true;
         }
 
@@ -132,5 +166,7 @@ namespace UnityEngine
         }
 
         public void Stop() => isPlaying = false;
+
+        public Color[] GetPixels() => new Color[width * height];
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Calveno.Tests
 {
-    [SQLiteAttribute.Table("items", "main")]
+    [Table("items"), SQLiteAttribute.Table("main")]
     public class Item : SQLiteData<Item>
     {
         [PrimaryKey]
@@ -42,7 +42,7 @@ namespace Calveno.Tests
             new Item { Id = 1, Name = "b" }.Save();
             new Item { Id = 2, Name = "c" }.Save();
             new Note { Id = 7 }.Save();
-            Assert.Equal("b", Sql.SQLite.GetSQLite("main").Get<Item>(1).Name);
+            Assert.Equal("b", Sql.SQLite.GetSQLite("main").Query<Item>("select * from items where Id = ?", 1).Single().Name);
             new Item { Id = 2 }.Delete();
             Assert.Equal(1, Sql.SQLite.GetSQLite("main").Table<Item>().Count());
             Assert.Equal(1, Sql.SQLite.GetSQLite().Table<Note>().Count());

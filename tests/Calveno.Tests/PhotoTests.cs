@@ -98,7 +98,7 @@ local function cb(code, path, sprite) print('cb', code, path, sprite and sprite.
 function M:Camera(photo)
     print('made', CS.Calveno.UI.PhotoControl() ~= nil)
     print('fields', photo._camera.name, photo._editor.name, photo.btnPhoto.name)
-    photo.callback = function(tex) print('callback', tex.width, tex.height) end
+    photo.callback = function(tex) M.shot = tex print('callback', tex.width, tex.height) end
     print('bad', pcall(photo.StartCamera, photo, 'x'))
     photo:StartCamera('avatar', 64, 32, 10, 20, 0, cb)
 end
@@ -134,9 +134,17 @@ return M");
             Assert.Contains("bad\tfalse\tinvalid arguments to Calveno.UI.PhotoControl.StartCamera!", Log);
             Assert.True(photo._camera.isPlaying);
             Assert.Equal(new Vector2(10, 20), ((RectTransform)photo._editor.transform).anchoredPosition);
+            // no picture yet
+            photo._editor.OnAction(3);
+            Assert.Contains("cb\t-1\tnil\tnil", Log);
             Click(photo.btnPhoto.gameObject);
             Assert.Equal(64, photo._editor.texture.width);
+            var picture = new Texture2D(20, 10);
+            var colour = new Color(0.2f, 0.4f, 0.6f);
+            picture.SetPixels(Enumerable.Repeat(colour, 200).ToArray());
+            photo._editor.texture = picture;
             photo._editor.OnAction(3);
+            Assert.All(lua.Get<Texture2D>("shot").GetPixels(0, 0, 64, 32), c => Assert.Equal(colour, c));
             string saved = Path.Combine(Application.persistentDataPath, "avatar.png");
             Assert.Contains("cb\t0\t" + saved + "\t64.0", Log);
             Assert.Contains("callback\t64\t32", Log);
@@ -157,7 +165,7 @@ return M");
             Assert.Contains("cb\t0\t" + Path.Combine(Application.persistentDataPath, "gallery.png") + "\t16.0", Log);
             Call("Gallery", Path.Combine(Root, "missing.png"));
             Engine.Frames(2);
-            Assert.Contains("cb\t-1\tnil\tnil", Log);
+            Assert.Equal(2, Log.Split('\n').Count(l => l.StartsWith("cb\t-1\tnil\tnil")));
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Calveno.UI
         {
             int size = portrait ? source.width : source.height;
             Texture2D result = new Texture2D(size, size, source.format, false);
+            result.SetPixels(source.GetPixels((source.width - size) / 2, (source.height - size) / 2, size, size));
             result.Apply();
             return result;
         }
@@ -93,7 +94,20 @@ namespace Calveno.UI
             {
                 return;
             }
+            Texture2D picture = _editor.texture;
+            if (picture == null)
+            {
+                _cb?.Invoke(-1, null, null);
+                return;
+            }
             Texture2D result = new Texture2D(_width, _height, TextureFormat.RGBA32, false);
+            for (int y = 0; y < _height; y++)
+            {
+                for (int x = 0; x < _width; x++)
+                {
+                    result.SetPixel(x, y, picture.GetPixelBilinear((x + 0.5f) / _width, (y + 0.5f) / _height));
+                }
+            }
             result.Apply();
             string name = _rename != 0 ? _name + "_" + DateTimeUtil.longStamp : _name;
             string path = Path.Combine(Application.persistentDataPath, name + ".png");
@@ -134,6 +148,7 @@ namespace Calveno
         public Texture2D TakePhoto()
         {
             Texture2D photo = new Texture2D(_texture.width, _texture.height, TextureFormat.RGB24, false);
+            photo.SetPixels(_texture.GetPixels());
             photo.Apply();
             return photo;
         }
