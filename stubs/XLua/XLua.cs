@@ -1,9 +1,9 @@
 // Stand-in for xLua over KeraLua (real Lua 5.4): LuaEnv, LuaBase/LuaTable, the C API calls the
 // project and the generated wraps make (LuaDLL.Lua), the ObjectTranslator and its pool, Utils'
 // wrap registration and the attributes. CS.A.B reaches any loaded class, by reflection where no
-// wrap registers it, and typeof(CS.A.B) gives its System.Type. No Lua error unwinds through a C# frame: a C# function
-// called from Lua returns normally, and luaL_error hands its message to a Lua-side wrapper that
-// raises it; C# calls into Lua run protected.
+// wrap registers it, and typeof(CS.A.B) gives its System.Type. No Lua error unwinds through a C#
+// frame: a C# function called from Lua returns normally, and luaL_error hands its message to a
+// Lua-side wrapper that raises it; C# calls into Lua run protected.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -491,7 +491,6 @@ return wrap,
         internal void RegisterClass(Type type, LuaDLL.lua_CSFunction creator)
         {
             BeginRegister(type);
-            var reg = current;
             S.NewTable();
             Push(env.L, type);
             S.SetField(-2, "UnderlyingSystemType");
@@ -503,7 +502,7 @@ return wrap,
             env.PushCSFunction(creator ?? (p => Invoke(p, Resolve(type.GetConstructors(), p, 2), null, 2, type.Name + " constructor")));
             S.SetField(-2, "__call");
             S.SetMetaTable(-2);
-            reg.classRef = S.Ref(LuaRegistry.Index);
+            current.classRef = S.Ref(LuaRegistry.Index);
         }
 
         /// <summary>Pushes the class table of the loaded type of that full name; a wrapped type goes through its wrap.</summary>
@@ -773,36 +772,68 @@ return wrap,
                     return getter(L);
                 }
             }
-            var type = obj.GetType();
-            var field = type.GetField(key, Members);
-            if (field != null)
+            if (!PushMember(L, obj.GetType(), obj, key))
             {
-                Push(L, field.GetValue(obj));
-                return 1;
+                s.PushNil();
             }
-            var property = type.GetProperty(key, Members, null, null, Type.EmptyTypes, null);
-            if (property != null && property.CanRead)
-            {
-                Push(L, property.GetValue(obj, null));
-                return 1;
-            }
-            if (type.GetMethods(Members).Any(m => m.Name == key))
-            {
-                PushMethod(L, type.FullName + "." + key, p => CallMethod(p, type, key));
-                return 1;
-            }
-            s.PushNil();
             return 1;
         }
 
-        void PushMethod(RealStatePtr L, string id, LuaDLL.lua_CSFunction call)
+        /// <summary>
+        /// Pushes the public field, property or method named key of target, or of the type's
+        /// statics when target is null; false when there is none.
+        /// </summary>
+        bool PushMember(RealStatePtr L, Type type, object target, string key)
         {
+            var flags = target == null ? Statics : Members;
+            var field = type.GetField(key, flags);
+            if (field != null)
+            {
+                Push(L, field.GetValue(target));
+                return true;
+            }
+            var property = type.GetProperty(key, flags, null, null, Type.EmptyTypes, null);
+            if (property != null && property.CanRead)
+            {
+                Push(L, property.GetValue(target, null));
+                return true;
+            }
+            if (!type.GetMethods(flags).Any(m => m.Name == key))
+            {
+                return false;
+            }
+            string id = type.FullName + (target == null ? "::" : ".") + key;
             if (!reflectedMethods.TryGetValue(id, out int fref))
             {
-                env.PushCSFunction(call);
+                env.PushCSFunction(p => CallMethod(p, type, key, flags));
                 reflectedMethods[id] = fref = S.Ref(LuaRegistry.Index);
             }
             LuaDLL.Lua.lua_getref(L, fref);
+            return true;
+        }
+
+        /// <summary>
+        /// Sets the public field or property named key of target, or of the type's statics when
+        /// target is null, to the value at 3; false when there is none that can be written.
+        /// </summary>
+        bool SetMember(RealStatePtr L, Type type, object target, string key)
+        {
+            var flags = target == null ? Statics : Members;
+            var field = type.GetField(key, flags);
+            var property = type.GetProperty(key, flags, null, null, Type.EmptyTypes, null);
+            if (field != null && !field.IsLiteral && !(field.IsStatic && field.IsInitOnly))
+            {
+                field.SetValue(target, GetObject(L, 3, field.FieldType));
+            }
+            else if (property != null && property.CanWrite)
+            {
+                property.SetValue(target, GetObject(L, 3, property.PropertyType), null);
+            }
+            else
+            {
+                return false;
+            }
+            return true;
         }
 
         /// <summary>Lua's arguments from first on; an optional parameter that Lua left out takes its default.</summary>
@@ -857,11 +888,14 @@ return wrap,
             return 1;
         }
 
-        int CallMethod(RealStatePtr L, Type type, string name)
+        /// <summary>A static method takes Lua's arguments from 1; an instance method is called on the object at 1 with the rest.</summary>
+        int CallMethod(RealStatePtr L, Type type, string name, BindingFlags flags)
         {
-            object self = FastGetCSObj(L, 1);
-            var method = self == null ? null : Resolve(type.GetMethods(Members).Where(m => m.Name == name), L, 2);
-            return Invoke(L, method, self, 2, type.Name + "." + name);
+            bool isStatic = flags == Statics;
+            object self = isStatic ? null : FastGetCSObj(L, 1);
+            int first = isStatic ? 1 : 2;
+            var method = !isStatic && self == null ? null : Resolve(type.GetMethods(flags).Where(m => m.Name == name), L, first);
+            return Invoke(L, method, self, first, type.Name + "." + name);
         }
 
         // ---- class tables: static members by reflection ----
@@ -869,22 +903,12 @@ return wrap,
         int StaticIndex(RealStatePtr L, Type type)
         {
             string key = LuaDLL.Lua.lua_tostring(L, 2);
-            var field = key == null ? null : type.GetField(key, Statics);
-            var property = key == null ? null : type.GetProperty(key, Statics, null, null, Type.EmptyTypes, null);
+            if (key != null && PushMember(L, type, null, key))
+            {
+                return 1;
+            }
             var nested = key == null ? null : type.GetNestedType(key);
-            if (field != null)
-            {
-                Push(L, field.GetValue(null));
-            }
-            else if (property != null && property.CanRead)
-            {
-                Push(L, property.GetValue(null, null));
-            }
-            else if (key != null && type.GetMethods(Statics).Any(m => m.Name == key))
-            {
-                PushMethod(L, type.FullName + "::" + key, p => Invoke(p, Resolve(type.GetMethods(Statics).Where(m => m.Name == key), p, 1), null, 1, type.Name + "." + key));
-            }
-            else if (nested != null)
+            if (nested != null)
             {
                 PushClass(L, nested);
             }
@@ -898,17 +922,7 @@ return wrap,
         int StaticNewIndex(RealStatePtr L, Type type)
         {
             string key = LuaDLL.Lua.lua_tostring(L, 2);
-            var field = key == null ? null : type.GetField(key, Statics);
-            var property = key == null ? null : type.GetProperty(key, Statics, null, null, Type.EmptyTypes, null);
-            if (field != null && !field.IsInitOnly && !field.IsLiteral)
-            {
-                field.SetValue(null, GetObject(L, 3, field.FieldType));
-            }
-            else if (property != null && property.CanWrite)
-            {
-                property.SetValue(null, GetObject(L, 3, property.PropertyType), null);
-            }
-            else
+            if (key == null || !SetMember(L, type, null, key))
             {
                 return LuaDLL.Lua.luaL_error(L, "no static field " + key + " in " + type.Name);
             }
@@ -931,17 +945,7 @@ return wrap,
                     return setter(L);
                 }
             }
-            var field = obj.GetType().GetField(key, Members);
-            var property = obj.GetType().GetProperty(key, Members, null, null, Type.EmptyTypes, null);
-            if (field != null)
-            {
-                field.SetValue(obj, GetObject(L, 3, field.FieldType));
-            }
-            else if (property != null && property.CanWrite)
-            {
-                property.SetValue(obj, GetObject(L, 3, property.PropertyType), null);
-            }
-            else
+            if (!SetMember(L, obj.GetType(), obj, key))
             {
                 return LuaDLL.Lua.luaL_error(L, "no such field " + key + " in " + obj.GetType().Name);
             }

@@ -23,8 +23,6 @@ function M:InComponentChangeValue(tag, value, go) print('change', tag, tostring(
 function M:InComponentInputKey(tag, info) print('key', tag, tostring(info.isDown), info.keyCode) end
 return M";
 
-        List<string> Lines(string prefix) => Log.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith(prefix)).ToList();
-
         static T Child<T>(Transform parent, string name) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -21,6 +23,9 @@ namespace Calveno.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, code);
         }
+
+        /// <summary>The lines logged that start with prefix.</summary>
+        protected List<string> Lines(string prefix) => Log.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith(prefix)).ToList();
 
         /// <summary>A script on a LuaMonoBehaviour, as the game runs its Lua; CallLuaFunction runs its functions.</summary>
         protected Calveno.UI.LuaMonoBehaviour Script(string name, string code)

@@ -165,7 +165,7 @@ return M");
             Assert.Contains("cb\t0\t" + Path.Combine(Application.persistentDataPath, "gallery.png") + "\t16.0", Log);
             Call("Gallery", Path.Combine(Root, "missing.png"));
             Engine.Frames(2);
-            Assert.Equal(2, Log.Split('\n').Count(l => l.StartsWith("cb\t-1\tnil\tnil")));
+            Assert.Equal(2, Lines("cb\t-1\tnil\tnil").Count);
         }
     }
 }

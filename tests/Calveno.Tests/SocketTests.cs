@@ -64,7 +64,7 @@ function M:Send()
 end
 return M";
 
-        List<string> Acks => Log.Split('\n').Where(l => l.StartsWith("ack\t")).Select(l => l.Substring(4).TrimEnd('\r')).ToList();
+        List<string> Acks => Lines("ack\t").Select(l => l.Substring(4)).ToList();
 
         static bool Wait(Func<bool> done, int ms = 5000)
         {
