@@ -117,10 +117,10 @@ local function keep(name)
 end
 function M:Send(base)
     Http.AddHttpParams('token', 't1')
-    Http.Get(base .. 'echo?x=1'):AddQuery('a', 2):AddQuery('b', 'c'):SetHeader('X-Test', 'yes'):Get(keep('get'))
+    Http.Get(base .. 'echo?x=1'):AddQuery('a', 2):AddQuery('b', 'c d&e=f#g'):SetHeader('X-Test', 'yes'):Get(keep('get'))
     local post = Http.Post(base .. 'echo')
     post.group = 'post'
-    post:AddBody('name', 'bob'):AddBody('n', 1.5):AddBody('token', 'own'):Post(keep('post'))
+    post:AddBody('name', 'bob'):AddBody('n', 1.5):AddBody('token', 'own'):AddBody('ok', true):Post(keep('post'))
     Http.Post(base .. 'echo'):AddBody('bin', CS.System.Text.Encoding.UTF8:GetBytes('AB')):AddQuery('q', 1):Post(keep('bin'))
 end
 function M:Queue(base)
@@ -160,9 +160,9 @@ return M";
 
             var got = Got(script);
             got.Sort();
-            Assert.Equal("get0|GET /echo?x=1&a=2&b=c&token=t1 yes |", got[1]);
+            Assert.Equal("get0|GET /echo?x=1&a=2&b=c%20d%26e%3Df%23g&token=t1 yes |", got[1]);
             Assert.Contains("get data\ttrue\ttrue", Log);
-            Assert.Contains("name=bob&n=1.5&token=own", got[2]);
+            Assert.Contains("name=bob&n=1.5&token=own&ok=True", got[2]);
             Assert.Contains("POST /echo?q=1", got[0]);
             Assert.Contains("name=\"bin\"", got[0]);
             Assert.Contains("AB", got[0]);

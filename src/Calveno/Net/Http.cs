@@ -101,7 +101,6 @@ namespace Calveno.Net {
                     webRequest = UnityWebRequestTexture.GetTexture(request.Url);
                     webRequest.timeout = 30;
                 }else if(request.dataType == HttpDataType.DOWNLOAD_FILE){
-                    webRequest = UnityWebRequest.Get(request.Url);
                     string path = null;
                     if(request.ContainsBodyKey("path")){
                         path = (string)request.GetBody("path");
@@ -137,6 +136,8 @@ namespace Calveno.Net {
                     {
                         FileHelper.SafeDeleteFile(path);
                     }
+                    // Made after the HEAD request, so a stop while it waits leaves no request behind.
+                    webRequest = UnityWebRequest.Get(request.Url);
                     var dh = new DownloadHandlerFile(path);
                     webRequest.downloadHandler = dh;
                     path = null;

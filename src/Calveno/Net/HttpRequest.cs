@@ -171,8 +171,8 @@ namespace Calveno.Net {
 		/// </summary>
 		/// <returns>The query.</returns>
 		internal HttpRequest SerializeQuery() {
-			// Appends to the URL itself, so calling this twice adds the query twice; values are
-			// not URL-encoded.
+			// Appends to the URL itself, so calling this twice adds the query twice; keys and
+			// values are URL-encoded.
 			if(_querys != null && _querys.Count > 0) {
 				int index = 0;
                 var sb = new StringBuilder();
@@ -185,9 +185,9 @@ namespace Calveno.Net {
 				string content = "";
 				foreach(var key in _querys.Keys) {
 					if(index > 0) {
-						content = string.Format("&{0}={1}", key, _querys[key]);
+						content = string.Format("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(Convert.ToString(_querys[key])));
 					} else {
-						content = string.Format("{0}={1}", key, _querys[key]);
+						content = string.Format("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(Convert.ToString(_querys[key])));
 					}
 					sb.Append(content);
 					index++;
@@ -256,15 +256,17 @@ namespace Calveno.Net {
                     var val = _bodys[key];
                     if(val != null) {
                         // Numbers use the invariant culture so decimals always use a dot; strings
-                        // go in as fields and any other value is cast to byte[] and sent as a file
-                        // part.
+                        // go in as fields, byte[] is sent as a file part and any other value goes in
+                        // as its invariant text.
                         if(val.GetType() == typeof(int) || val.GetType() == typeof(long)
                         || val.GetType() == typeof(double) || val.GetType() == typeof(float)) {
                             data.AddField(key, Convert.ToString(val, CultureInfo.InvariantCulture));
                         } else if(val.GetType() == typeof(string)) {
                             data.AddField(key, (string)val);
-                        }else {
+                        }else if(val is byte[]) {
                             data.AddBinaryData(key, (byte[])val);
+                        } else {
+                            data.AddField(key, Convert.ToString(val, CultureInfo.InvariantCulture));
                         }
                     }
                 }

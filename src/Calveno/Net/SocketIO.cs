@@ -261,21 +261,22 @@ namespace Calveno.Net
                 return;
                     }
             // An ACK is queued only if a callback with that id is still pending. Unmatched ACKs
-            // fall through and are not EVENTs, so they are dropped.
+            // fall through and are not EVENTs, so they are dropped. _ackQueueLock also guards
+            // _ackList, which the main thread changes.
             if ((packet.socketPacketType == SocketPacketType.ACK))
             {
-                for (int i = 0; i < _ackList.Count; i++)
+                lock (_ackQueueLock)
                 {
-                    if (_ackList[i].packetId != packet.id)
+                    for (int i = 0; i < _ackList.Count; i++)
                     {
-                        continue;
-                    }
-                    lock (_ackQueueLock)
-                    {
+                        if (_ackList[i].packetId != packet.id)
+                        {
+                            continue;
+                        }
                         _ackQueue.Enqueue(packet);
+                        return;
                     }
-                    return;
-                }           
+                }
             }
 
             if (packet.socketPacketType == SocketPacketType.EVENT)
@@ -456,6 +457,12 @@ namespace Calveno.Net
             if (!_connected)
             {
                 this._url = url;
+                // A socket kept from before a Close loses its handlers, so its late close can't
+                // destroy this connection.
+                if (_ws != null)
+                {
+                    DetachSocket();
+                }
                 _ws = new WebSocket(url);
                 _ws.OnOpen += OnOpen;
                 _ws.OnMessage += OnMessage;
@@ -473,6 +480,14 @@ namespace Calveno.Net
             {
                 return false;
             }
+        }
+
+        private void DetachSocket()
+        {
+            _ws.OnOpen -= OnOpen;
+            _ws.OnMessage -= OnMessage;
+            _ws.OnError -= OnError;
+            _ws.OnClose -= OnClose;
         }
 
         /// <summary>
@@ -520,7 +535,10 @@ namespace Calveno.Net
                 // Ids start at 1 and increase per call. The server's ACK carries the same id back
                 // for matching in HandleMessage.
                 // The ack is pending before the packet leaves, so a fast reply finds it.
-                _ackList.Add(new Ack(++_packetId, action));
+                lock (_ackQueueLock)
+                {
+                    _ackList.Add(new Ack(++_packetId, action));
+                }
                 EmitMessage(_packetId, string.Format("[\"{0}\"]", ev));
             }
         }
@@ -550,7 +568,10 @@ namespace Calveno.Net
         {
             if (!_net_offline)
             {
-                _ackList.Add(new Ack(++_packetId, action));
+                lock (_ackQueueLock)
+                {
+                    _ackList.Add(new Ack(++_packetId, action));
+                }
                 EmitMessage(_packetId, string.Format("[\"{0}\",{1}]", ev, data));
             }
         }
@@ -666,11 +687,14 @@ namespace Calveno.Net
 
             // Only the oldest pending callback is checked, so at most one expires per call. The
             // default 1800 s is 30 minutes.
-            if (_ackList.Count > 0)
+            lock (_ackQueueLock)
             {
-                if (DateTime.Now.Subtract(_ackList [0].time).TotalSeconds >= ackExpirationTime)
+                if (_ackList.Count > 0)
                 {
-                    _ackList.RemoveAt(0);
+                    if (DateTime.Now.Subtract(_ackList [0].time).TotalSeconds >= ackExpirationTime)
+                    {
+                        _ackList.RemoveAt(0);
+                    }
                 }
             }
 
@@ -755,6 +779,12 @@ namespace Calveno.Net
                 // WebSocket 协议停止 WebSocket 连接
                 _wsConnected = false;
 
+            }
+            // The socket itself is closed in any state, and no longer reaches this object.
+            if (_ws != null)
+            {
+                DetachSocket();
+                _ws.CloseAsync();
             }
             if (_luaTable != null)
             {
