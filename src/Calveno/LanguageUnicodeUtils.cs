@@ -249,7 +249,7 @@ namespace Calveno
                     int o2 = int.Parse(temp[2], NumberStyles.HexNumber);
                     if (o1 == 0x1789)
                     {
-                        value2 += ((char)(0x1028 + (o3 - 0x17c1))).ToString();
+                        value2 += "\u1028";
                         if (o3 == 0x1789) { value2 += "\u1027"; }
                         else { value2 += ((char)(0x1004 + (o3 - 0x1780))).ToString(); }
                     }

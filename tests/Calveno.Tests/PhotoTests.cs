@@ -78,6 +78,9 @@ namespace Calveno.Tests
 
             editor.OnAction(2);
             Assert.Equal(270, preview.localRotation.eulerAngles.z);
+            // turned, the long side runs up the frame: a drag up stays, the one across is clamped
+            Drag(frame, new Vector2(0, 400));
+            Assert.Equal(new Vector2(10, 400), preview.anchoredPosition);
             editor.OnAction(1);
             Assert.Equal(Quaternion.identity, preview.localRotation);
             Assert.Equal(new Vector2(2160, 1080), preview.sizeDelta);
@@ -87,6 +90,29 @@ namespace Calveno.Tests
             editor.OnAction(3);
             Assert.Equal(new[] { "0:1080x1080", "3:null" }, events);
             Assert.Equal(new Vector2(1080, 1080), preview.sizeDelta);
+
+            // a tall picture pinched narrower is widened back, and clamped by its new height
+            editor.texture = new Texture2D(1000, 2000);
+            Input.SetTouches(Finger(900, TouchPhase.Began), Finger(1000, TouchPhase.Began));
+            Engine.Frame();
+            Input.SetTouches(Finger(910, TouchPhase.Moved), Finger(990, TouchPhase.Moved));
+            Engine.Frame();
+            Assert.Equal(new Vector2(1040, 2080), preview.sizeDelta);
+            Drag(frame, new Vector2(0, 600));
+            Assert.Equal(new Vector2(1080, 2160), preview.sizeDelta);
+            Assert.Equal(new Vector2(0, 540), preview.anchoredPosition);
+        }
+
+        /// <summary>A drag over the frame by delta, then the release frame that clamps it.</summary>
+        void Drag(GameObject frame, Vector2 delta)
+        {
+            var drag = Pointer(new Vector2(960, 540));
+            drag.delta = delta;
+            ExecuteEvents.Execute(frame, drag, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(frame, drag, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(frame, drag, ExecuteEvents.endDragHandler);
+            Input.SetTouches();
+            Engine.Frame();
         }
 
         [Fact]

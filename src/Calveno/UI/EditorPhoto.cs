@@ -357,9 +357,9 @@ namespace Calveno.UI
                         nx = curpostion.x;
                     }
 
-                    // Reduces to (screen.y - 1080) / 2, using the height from before the resize
+                    // Reduces to (screen_width - 1080) / 2, using the height after the resize
                     // above.
-                    min = (screen.y - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
+                    min = (screen_width - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
                     if (curpostion.y > min || curpostion.y < -min)
                     {
                         ny = curpostion.y > min ? min : -min;
@@ -381,7 +381,7 @@ namespace Calveno.UI
                         ny = curpostion.y;
                     }
 
-                    min = (screen.y - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
+                    min = (screen_width - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
                     if (curpostion.x > min || curpostion.x < -min)
                     {
                         nx = curpostion.x > min ? min : -min;
@@ -394,32 +394,35 @@ namespace Calveno.UI
 
                 _preview_rect.anchoredPosition = new Vector2(nx, ny);
 
-                float rpy = 0;
-                float rpx = 0;
+                float rpy = _preview_rect.transform.localPosition.y;
+                float rpx = _preview_rect.transform.localPosition.x;
                 bool bset = false;
+                // Turned a quarter, the rect's width runs up the screen and its height across.
+                float span_y = _rotate == 0 || _rotate == 180 ? screen_width : screen_height;
+                float span_x = _rotate == 0 || _rotate == 180 ? screen_height : screen_width;
                 // Second pass on localPosition: if an edge has still come inside the 540
                 // half-frame, the axis is pinned so that edge meets the frame. An axis that needs
-                // no pin is set to 0 when the other one is pinned.
-                if (_preview_rect.transform.localPosition.y + screen_width / 2.0f < 540f)
+                // no pin keeps its place.
+                if (_preview_rect.transform.localPosition.y + span_y / 2.0f < 540f)
                 {
-                    rpy = 540 - screen_width / 2.0f;
+                    rpy = 540 - span_y / 2.0f;
                     bset = true;
                 }
-                if (_preview_rect.transform.localPosition.y - screen_width / 2.0f > -540f)
+                if (_preview_rect.transform.localPosition.y - span_y / 2.0f > -540f)
                 {
-                    rpy = screen_width / 2.0f - 540;
-                    bset = true;
-                }
-
-                if (_preview_rect.transform.localPosition.x + screen_height / 2.0f < 540f)
-                {
-                    rpx = 540 - screen_height / 2.0f;
+                    rpy = span_y / 2.0f - 540;
                     bset = true;
                 }
 
-                if (_preview_rect.transform.localPosition.x - screen_height / 2.0f > -540f)
+                if (_preview_rect.transform.localPosition.x + span_x / 2.0f < 540f)
                 {
-                    rpx = screen_height / 2.0f - 540;
+                    rpx = 540 - span_x / 2.0f;
+                    bset = true;
+                }
+
+                if (_preview_rect.transform.localPosition.x - span_x / 2.0f > -540f)
+                {
+                    rpx = span_x / 2.0f - 540;
                     bset = true;
                 }
 

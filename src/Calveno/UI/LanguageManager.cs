@@ -139,7 +139,7 @@ namespace Calveno.UI
                     else
                     {
                         // With no entry loaded yet, the key itself is shown.
-                        t.UpdateValue(string.Format(t.currentID));
+                        t.UpdateValue(t.currentID);
                     }
                 }
             }

@@ -98,7 +98,7 @@ namespace Calveno.UI
                     if (strArr.Length == 2)
                     {
                         AsyncOperationHandle<SpriteAtlas> handler = Addressables.LoadAssetAsync<SpriteAtlas>(strArr[0]);
-                        if (handler.IsDone)
+                        if (handler.IsDone && handler.Status == AsyncOperationStatus.Succeeded)
                         {
                             SpriteAtlas obj = handler.Result;
                             img.sprite = obj.GetSprite(strArr[1]);
@@ -106,11 +106,15 @@ namespace Calveno.UI
                             // size.
                             img.SetNativeSize();
                         } else {
+                            // A failed load, done already or later, leaves the current sprite.
                             handler.Completed += (AsyncOperationHandle<SpriteAtlas> val) =>
                             {
-                                SpriteAtlas obj = handler.Result;
-                                img.sprite = obj.GetSprite(strArr[1]);
-                                img.SetNativeSize();
+                                if (val.Status == AsyncOperationStatus.Succeeded)
+                                {
+                                    SpriteAtlas obj = handler.Result;
+                                    img.sprite = obj.GetSprite(strArr[1]);
+                                    img.SetNativeSize();
+                                }
                             };
                         }
                         return true;
