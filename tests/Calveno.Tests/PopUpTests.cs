@@ -62,14 +62,14 @@ return M");
             Assert.Same(dialog, PopUpManager.GetWindows("Dialog"));
             Assert.Equal(3, PopUpManager.GetCount());
 
-            PopUpManager.doHideAll(false);
+            PopUpManager.doHideAll(true);
             Assert.False(dialog.gameObject.activeSelf);
             Assert.False(shop.gameObject.activeSelf);
             var extra = PopUpManager.Show(false);
             extra.canActive = false;
-            PopUpManager.doHideAll(false);
-            Assert.False(extra.gameObject.activeSelf);
             PopUpManager.doHideAll(true);
+            Assert.False(extra.gameObject.activeSelf);
+            PopUpManager.doHideAll(false);
             Assert.True(shop.gameObject.activeSelf);
             Assert.False(extra.gameObject.activeSelf);
             PopUpManager.doHide(false);
@@ -89,6 +89,11 @@ return M");
             Engine.Frame();
             Assert.True(dialog == null && newest == null && extra == null);
             Assert.Same(shop, PopUpManager.GetWindows("Shop"));
+
+            // with no path the window is taken away again
+            var none = PopUpManager.Show((string)null);
+            Engine.Frame();
+            Assert.True(none == null);
         }
 
         [Fact]
@@ -118,6 +123,11 @@ return M");
             Assert.True(second.activeSelf);
             Assert.Equal("tab_bg_select_0", tabs.GetChild(1).GetComponent<LuaButton>().normalSprite.name);
             Assert.Equal("tab_bg_select_1", tabs.GetChild(0).GetComponent<LuaButton>().normalSprite.name);
+            // a tab added once the sprites are loaded gets its own, and its content waits hidden
+            var fourth = new GameObject("fourth");
+            Assert.Equal(3, window.AddTab("Fourth", fourth));
+            Assert.False(fourth.activeSelf);
+            Assert.Equal("tab_bg_select_1", tabs.GetChild(3).GetComponent<LuaButton>().normalSprite.name);
 
             window._tabs[0].name = "First";
             window.UpdateTab(0);
@@ -126,7 +136,11 @@ return M");
             window.RemoveTab(1);
             Engine.Frame();
             Assert.True(second == null);
-            Assert.Equal(1, tabs.childCount);
+            Assert.Equal(2, tabs.childCount);
+            // the selected tab removed, the one that slid into its place is selected by a click
+            Click(tabs.GetChild(1).gameObject);
+            Assert.Equal(2, events.Count(e => e == "valueChanged:1"));
+            Assert.True(fourth.activeSelf);
 
             Click(go.transform.Find("BtnClose").gameObject);
             Click(go.transform.Find("BtnReturn").gameObject);
@@ -135,6 +149,10 @@ return M");
             window.IsShowClose = false;
             Engine.Frame();
             Assert.Null(go.transform.Find("BtnClose"));
+            // shown again after Start, the close button still reports its click
+            window.IsShowClose = true;
+            Click(go.transform.Find("BtnClose").gameObject);
+            Assert.Equal(3, events.Count(e => e == "OnClose:0"));
 
             window.type = PopType.Title;
             window.title = "Shop";
@@ -192,7 +210,13 @@ return M");
         [Fact]
         public void LoadingShowsTheLoaderOnThePopLayer()
         {
+            // with no scene, and then with no prefab, nothing shows and a later Show still works;
+            // a frame first makes the engine's context the one the load resumes on, as in Unity
+            Engine.Frame();
+            Loading.Show(0);
             var boot = Boot();
+            Loading.Show(0);
+            Engine.Frames(2);
             foreach (var address in new[] { "common/prefab/Loader", "common/prefab/Socket_Loading" })
             {
                 var prefab = new GameObject(address.Split('/').Last());
@@ -223,6 +247,14 @@ return M");
             var socket = layer.transform.Find("Socket_Loading(Clone)");
             Assert.NotNull(socket);
             Assert.False(socket.Find("icon").gameObject.activeSelf);
+
+            // shown again while the dismissed load is on its way, the loader comes
+            Loading.Dismiss();
+            Loading.Show(0);
+            Loading.Dismiss();
+            Loading.Show(0);
+            Engine.Frames(2);
+            Assert.NotNull(layer.transform.Find("Loader(Clone)"));
         }
     }
 }

@@ -121,6 +121,11 @@ return S");
             Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
             Assert.Equal(new Vector2(1920, 1080), scaler.referenceResolution);
             Assert.Equal(1, scaler.matchWidthOrHeight);
+            // a layer made in portrait matches the same way once turned to landscape
+            Screen.SetResolution(1080, 2400, true);
+            var portrait = LuaLayer.CreateGameObject("P");
+            portrait.SetMatchMode("width");
+            Assert.Equal(1, portrait.GetComponent<CanvasScaler>().matchWidthOrHeight);
         }
 
         [Fact]

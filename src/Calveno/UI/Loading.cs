@@ -32,6 +32,13 @@ namespace Calveno.UI {
                 if (_state == 0 && _current == null) {
                     _state = 1;
                     LuaLayer layer = GetPopLayer();
+                    // With no scene to hold the pop layer nothing is shown, and a later Show tries
+                    // again.
+                    if (layer == null) {
+                        _state = 0;
+                        _dismiss();
+                        return;
+                    }
                     string path = "common/prefab/Loader";
                     if(type==1) {
                         path = "common/prefab/Socket_Loading";
@@ -41,14 +48,19 @@ namespace Calveno.UI {
                         await handle.Task;
                     }
                     var go = handle.Result;
-                    _current = go.GetComponent<UILoading>();
+                    // A failed load leaves no loader, and the dismiss below lets a later Show try
+                    // again.
+                    _current = go != null ? go.GetComponent<UILoading>() : null;
                     _state = 0;
-                    _current.showtype = type;
-                    _current.isShow = true;
+                    if (_current != null) {
+                        _current.showtype = type;
+                        _current.isShow = true;
+                    }
                 }
+                // While the prefab is still loading, the load's own end shows or dismisses it.
                 if (_current != null && _isShow) {
                     _current.Show(type);
-                } else {
+                } else if (_state == 0) {
                     _dismiss( );
                 }
             }

@@ -8,8 +8,8 @@ namespace Calveno.UI
     public class LuaLayer : MonoBehaviour
     {
         /// <summary>
-        /// Width/height ratio from the most recent CreateGameObject, shared by every layer. Stays 0
-        /// until the first layer is created.
+        /// Long side over short side from the most recent CreateGameObject, so it holds in either
+        /// orientation; shared by every layer. Stays 0 until the first layer is created.
         /// </summary>
         static float __curMatchScale = 0;
         public static LuaLayer CreateGameObject(string name = null)
@@ -34,9 +34,9 @@ namespace Calveno.UI
             LuaLayer comp = go.AddComponent<LuaLayer>();
             // Layer 5 is Unity's built-in UI layer.
             go.layer = 5;
-            // Example: 2400x1080 gives 2.22. This value is only read later by GetCanvasMatch, not
-            // by the scaler set up above.
-            __curMatchScale = (float)Screen.width / (float)Screen.height;
+            // Example: 2400x1080 and 1080x2400 both give 2.22. This value is only read later by
+            // GetCanvasMatch, not by the scaler set up above.
+            __curMatchScale = Screen.width > Screen.height ? (float)Screen.width / Screen.height : (float)Screen.height / Screen.width;
             return comp;
         }
 

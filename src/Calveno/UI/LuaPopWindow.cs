@@ -26,6 +26,9 @@ namespace Calveno.UI
 
         [SerializeField] Sprite _tab_normal_sprite;
         [SerializeField] Sprite _tab_down_sprite;
+        // Set once Start has wired the buttons present then; a button shown later is wired as it
+        // is made.
+        private bool _started;
 
         public static GameObject CreateGameObject(string name, Transform parent = null)
         {
@@ -140,6 +143,14 @@ namespace Calveno.UI
                 // SetNativeSize runs now, so it uses only a sprite already set synchronously
                 // above. A sprite assigned later by the callback does not change the size.
                 image.SetNativeSize();
+                Button button = btnClose.GetComponent<Button>();
+                if (_started && button != null)
+                {
+                    button.onClick.AddListener(delegate
+                    {
+                        OnButtonClick("OnClose");
+                    });
+                }
             }
             yield return null;
         }
@@ -184,6 +195,14 @@ namespace Calveno.UI
                 UIUtils.SetPosition(btnReturn, 50f, -15);
                 UIUtils.SetSize(btnReturn, 100, 100);
                 image.SetNativeSize();
+                Button button = btnReturn.GetComponent<Button>();
+                if (_started && button != null)
+                {
+                    button.onClick.AddListener(delegate
+                    {
+                        OnButtonClick("OnReturn");
+                    });
+                }
             }
             yield return null;
         }
@@ -501,7 +520,8 @@ namespace Calveno.UI
                 }
             }
 
-            // Click listeners are wired only for buttons that exist when Start runs.
+            // Start wires the buttons that exist when it runs; UpdateBtnClose and UpdateBtnReturn
+            // wire those shown later.
             if (IsShowClose)
             {
                 GameObject btnClose = UIUtils.Find(transform, "BtnClose");
@@ -533,6 +553,7 @@ namespace Calveno.UI
                     }
                 }
             }
+            _started = true;
 
             yield return null;
         }
@@ -597,6 +618,11 @@ namespace Calveno.UI
             TabItem tabItem = new TabItem(name);
             tabItem.content = gameObject;
             CreateTabButton(tabItem);
+            // Shown only when it is the selected tab, as the index setter does.
+            if (gameObject != null)
+            {
+                gameObject.SetActive(_tabs.Count - 1 == _index);
+            }
             // Returns the new tab's index, or -1 when the window is not in Tabs mode.
             return _tabs.Count - 1;
         }
@@ -650,6 +676,16 @@ namespace Calveno.UI
                 }
 
                 _tabs.RemoveAt(index);
+                // The selection stays with its tab; with the selected tab gone none is selected,
+                // so a click on any tab selects it.
+                if (index < _index)
+                {
+                    _index--;
+                }
+                else if (index == _index)
+                {
+                    _index = -1;
+                }
             }
         }
 
@@ -717,6 +753,10 @@ namespace Calveno.UI
                         button.normalSprite = item.isSelected ? _tab_normal_sprite : _tab_down_sprite;
                     };
                 }
+            }
+            else
+            {
+                button.normalSprite = item.isSelected ? _tab_normal_sprite : _tab_down_sprite;
             }
 
             var text = button.text;

@@ -77,10 +77,11 @@ namespace Calveno.UI
             }
             go.SetAnchor(AnchorPresets.StretchAll, true);
             var pop = go.GetComponent<PopUpManager>();
-            pop.Popup(path,name,canActive);
+            // Listed before Popup, so a null path's Hide finds the window and takes it away.
             lock (_list) {
                 _list.Add(pop);
             }
+            pop.Popup(path,name,canActive);
             return pop;
         }
 
@@ -205,9 +206,9 @@ namespace Calveno.UI
                             // Skips windows already in the requested state. Hiding is always
                             // applied, but re-showing only happens for windows whose canActive is
                             // true.
-                            if (item.gameObject.activeInHierarchy != ishide) {
-                                if (!ishide || item.canActive) {
-                                    item.gameObject.SetActive(ishide);
+                            if (item.gameObject.activeInHierarchy == ishide) {
+                                if (ishide || item.canActive) {
+                                    item.gameObject.SetActive(!ishide);
                                 }
                             }
                         }
