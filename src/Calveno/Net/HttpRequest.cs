@@ -255,13 +255,10 @@ namespace Calveno.Net {
                 foreach(var key in _bodys.Keys) {
                     var val = _bodys[key];
                     if(val != null) {
-                        // Numbers use the invariant culture so decimals always use a dot; strings
-                        // go in as fields, byte[] is sent as a file part and any other value goes in
-                        // as its invariant text.
-                        if(val.GetType() == typeof(int) || val.GetType() == typeof(long)
-                        || val.GetType() == typeof(double) || val.GetType() == typeof(float)) {
-                            data.AddField(key, Convert.ToString(val, CultureInfo.InvariantCulture));
-                        } else if(val.GetType() == typeof(string)) {
+                        // Strings go in as fields and byte[] is sent as a file part; any other
+                        // value, numbers included, goes in as its invariant text, so decimals always
+                        // use a dot.
+                        if(val.GetType() == typeof(string)) {
                             data.AddField(key, (string)val);
                         }else if(val is byte[]) {
                             data.AddBinaryData(key, (byte[])val);
