@@ -17,6 +17,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             public bool IsDone;
             public TObject Result;
             public AsyncOperationStatus Status;
+            public object Key;
             public Action<AsyncOperationHandle<TObject>> Completed;
             public readonly TaskCompletionSource<TObject> Source = new TaskCompletionSource<TObject>();
         }
@@ -32,6 +33,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => m_Op.Result;
         public AsyncOperationStatus Status => m_Op.Status;
         public Task<TObject> Task => m_Op.Source.Task;
+        internal object Key { get => m_Op.Key; set => m_Op.Key = value; }
 
         /// <summary>Added after completion, it runs at once.</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
@@ -61,6 +63,7 @@ namespace UnityEngine.AddressableAssets
     {
         static readonly Dictionary<string, Object> s_Catalogue = new Dictionary<string, Object>();
         static readonly HashSet<GameObject> s_Instances = new HashSet<GameObject>();
+        static readonly Dictionary<object, int> s_References = new Dictionary<object, int>();
 
         /// <summary>Host: registers an asset (a prefab, a SpriteAtlas, a Sprite...) under an address; a prefab leaves the scene.</summary>
         public static void Register(string address, Object asset)
@@ -77,6 +80,7 @@ namespace UnityEngine.AddressableAssets
         {
             s_Catalogue.Clear();
             s_Instances.Clear();
+            s_References.Clear();
         }
 
         static AsyncOperationHandle<T> Later<T>(Func<(T, bool)> work)
@@ -102,10 +106,22 @@ namespace UnityEngine.AddressableAssets
             return false;
         }
 
+        /// <summary>Each load holds a reference to its key until its handle is released.</summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) where TObject : class
         {
-            return Later(() => Find<TObject>(key, out var asset) ? (asset, true) : (null, false));
+            var handle = Later(() => Find<TObject>(key, out var asset) ? (asset, true) : (null, false));
+            handle.Key = key;
+            s_References[key] = References(key) + 1;
+            return handle;
         }
+
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            s_References[handle.Key] = References(handle.Key) - 1;
+        }
+
+        /// <summary>Host: how many loads of the key are not yet released.</summary>
+        public static int References(object key) => s_References.TryGetValue(key, out var count) ? count : 0;
 
         /// <summary>Instantiates the registered prefab under parent.</summary>
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)

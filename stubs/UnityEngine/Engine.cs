@@ -481,6 +481,12 @@ namespace UnityEngine
             {
                 throw new NullReferenceException("routine is null");
             }
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                // As in Unity: an inactive object starts no coroutine.
+                Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+                return null;
+            }
             var co = new Coroutine { m_Owner = owner, m_Routine = routine };
             co.m_Stack.Push(routine);
             s_Coroutines.Add(co);

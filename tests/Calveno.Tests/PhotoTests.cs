@@ -81,14 +81,20 @@ namespace Calveno.Tests
             // turned, the long side runs up the frame: a drag up stays, the one across is clamped
             Drag(frame, new Vector2(0, 400));
             Assert.Equal(new Vector2(10, 400), preview.anchoredPosition);
+            var shown = preview.GetComponent<Image>().sprite;
             editor.OnAction(1);
             Assert.Equal(Quaternion.identity, preview.localRotation);
             Assert.Equal(new Vector2(2160, 1080), preview.sizeDelta);
 
             editor.OnAction(0);
             Engine.Frames(3);
+            // the sprite and the capture that a reset or a capture replaces are destroyed
+            var shot = editor.texture;
+            editor.OnAction(0);
+            Engine.Frames(3);
+            Assert.True(shown == null && shot == null && editor.texture != null);
             editor.OnAction(3);
-            Assert.Equal(new[] { "0:1080x1080", "3:null" }, events);
+            Assert.Equal(new[] { "0:1080x1080", "0:1080x1080", "3:null" }, events);
             Assert.Equal(new Vector2(1080, 1080), preview.sizeDelta);
 
             // a tall picture pinched narrower is widened back, and clamped by its new height

@@ -153,12 +153,30 @@ return M");
             window.IsShowClose = true;
             Click(go.transform.Find("BtnClose").gameObject);
             Assert.Equal(3, events.Count(e => e == "OnClose:0"));
+            // turned off and on in one frame while the window is hidden, it is there when shown
+            go.SetActive(false);
+            window.IsShowClose = false;
+            window.IsShowClose = true;
+            Engine.Frame();
+            go.SetActive(true);
+            Click(go.transform.Find("BtnClose").gameObject);
+            Assert.Equal(4, events.Count(e => e == "OnClose:0"));
 
             window.type = PopType.Title;
             window.title = "Shop";
             Engine.Frame();
             Assert.Equal("Shop", go.transform.Find("Tabs/Text").GetComponent<LanguageText>().text);
             Assert.NotNull(go.transform.Find("Tabs").GetComponent<Image>());
+            // back to Title in the frame it left it, the banner and its text are made again
+            window.type = PopType.None;
+            window.type = PopType.Title;
+            Engine.Frame();
+            Assert.Equal("Title", go.transform.Find("Tabs/Text").GetComponent<LanguageText>().text);
+            Assert.NotNull(go.transform.Find("Tabs").GetComponent<Image>());
+            // each atlas load is given back when the window goes
+            Object.Destroy(go);
+            Engine.Frame();
+            Assert.Equal(0, Addressables.References("common/atlas/Common/Atlas"));
         }
 
         [Fact]

@@ -126,6 +126,12 @@ return S");
             var portrait = LuaLayer.CreateGameObject("P");
             portrait.SetMatchMode("width");
             Assert.Equal(1, portrait.GetComponent<CanvasScaler>().matchWidthOrHeight);
+            // held upright the device reads portrait; lying flat, noise in y forces no side
+            var check = typeof(LuaLayer).GetMethod("CheckOrientation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Input.gyro.gravity = new Vector3(0, -1, 0);
+            Assert.Equal(ScreenOrientation.Portrait, check.Invoke(null, null));
+            Input.gyro.gravity = new Vector3(0, -0.05f, -1);
+            Assert.Equal(ScreenOrientation.AutoRotation, check.Invoke(null, null));
         }
 
         [Fact]

@@ -24,6 +24,9 @@ namespace Calveno.UI
         public System.Action<Texture2D> callback;
 
         private Texture2D _texture;
+        // The last sprite and capture this editor made; each is destroyed when the next replaces it.
+        private Sprite _sprite;
+        private Texture2D _shot;
         private RectTransform _btn_rect;
         private RectTransform _preview_rect;
 
@@ -134,7 +137,8 @@ namespace Calveno.UI
                 }
                 _preview.rectTransform.anchoredPosition = Vector2.zero;
                 _preview.transform.localRotation = Quaternion.identity;
-                _preview.sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
+                Destroy(_sprite);
+                _preview.sprite = _sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
                 _preview.SetNativeSize();
                 _btn_rect.anchoredPosition = Vector2.zero;
                 _mask.gameObject.transform.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
@@ -212,7 +216,8 @@ namespace Calveno.UI
             float scale = Screen.height / 1080.0f;
             Vector2 size = catchRect.rect.size;
             size = new Vector2((int)(scale * size.x), (int)(scale * size.y));
-            _texture = new Texture2D((int)size.x, (int)size.y, TextureFormat.RGB24, true);
+            Destroy(_shot);
+            _texture = _shot = new Texture2D((int)size.x, (int)size.y, TextureFormat.RGB24, true);
             // The read is centred on the frame.
             Rect readPixelRect = new Rect(screenPos.x - size.x * 0.5f, screenPos.y - size.y * 0.5f, size.x, size.y);
 
@@ -223,7 +228,8 @@ namespace Calveno.UI
 
             _preview.transform.localScale = new Vector3(1, 1, 1);
             _preview.transform.localRotation = Quaternion.identity;
-            _preview.sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
+            Destroy(_sprite);
+            _preview.sprite = _sprite = Sprite.Create(_texture, new Rect(0.0f, 0.0f, _texture.width, _texture.height), Vector2.zero);
             RectTransform rect = _preview.GetComponent<RectTransform>();
             _preview.SetNativeSize();
             rect.localPosition = new Vector3(0, 0, 0);

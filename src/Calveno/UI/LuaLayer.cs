@@ -51,8 +51,8 @@ namespace Calveno.UI
         }
 
         /// <summary>
-        /// If |z| exceeds 0.9, the sign of y picks portrait or upside-down. Otherwise landscape is
-        /// returned only when |x| beats |y|; all remaining cases give AutoRotation.
+        /// A device lying flat (|z| over 0.9) gives AutoRotation. Otherwise landscape when |x| beats
+        /// |y|, else the sign of y picks portrait (held upright, gravity runs down y) or upside-down.
         /// </summary>
         private static ScreenOrientation CheckOrientation()
         {
@@ -69,10 +69,7 @@ namespace Calveno.UI
                         return ScreenOrientation.LandscapeLeft;
                     }
                 }
-            }
-            else
-            {
-                if (Input.gyro.gravity.y > 0)
+                else if (Input.gyro.gravity.y < 0)
                 {
                     return ScreenOrientation.Portrait;
                 }

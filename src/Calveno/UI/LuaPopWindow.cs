@@ -29,6 +29,8 @@ namespace Calveno.UI
         // Set once Start has wired the buttons present then; a button shown later is wired as it
         // is made.
         private bool _started;
+        // Each atlas load holds the atlas until the window gives the handles back at destroy.
+        private readonly List<AsyncOperationHandle<SpriteAtlas>> _atlasHandles = new List<AsyncOperationHandle<SpriteAtlas>>();
 
         public static GameObject CreateGameObject(string name, Transform parent = null)
         {
@@ -83,18 +85,23 @@ namespace Calveno.UI
                     if (!_isShowClose)
                     {
                         // Turning the button off destroys it, and turning it on again recreates
-                        // it.
+                        // it. It leaves the window at once, so turning it on in the same frame makes a new one.
                         Transform btnClose = transform.Find("BtnClose");
                         if (btnClose != null)
                         {
                             Destroy(btnClose.gameObject);
+                            btnClose.SetParent(null);
                         }
+                    }
+                    else if (gameObject.activeInHierarchy)
+                    {
+                        // An existing BtnClose is reused rather than duplicated.
+                        StartCoroutine(UpdateBtnClose());
                     }
                     else
                     {
-                        // StartCoroutine needs this GameObject to be active. An existing BtnClose
-                        // is reused rather than duplicated.
-                        StartCoroutine(UpdateBtnClose());
+                        // An inactive object starts no coroutine, so the button is made at once.
+                        UpdateBtnClose().MoveNext();
                     }
                 }
             }
@@ -121,6 +128,7 @@ namespace Calveno.UI
                 UIUtils.SetAnchor(btnClose, AnchorPresets.TopRight);
 
                 var handler = Addressables.LoadAssetAsync<SpriteAtlas>("common/atlas/Common/Atlas");
+                _atlasHandles.Add(handler);
                 // If the atlas is already loaded, the sprite is applied immediately. Otherwise it
                 // is applied when loading completes.
                 if (handler.IsDone)
@@ -177,6 +185,7 @@ namespace Calveno.UI
                 UIUtils.SetAnchor(btnReturn, AnchorPresets.TopLeft);
 
                 var handler = Addressables.LoadAssetAsync<SpriteAtlas>("common/atlas/Common/Atlas");
+                _atlasHandles.Add(handler);
                 if (handler.IsDone)
                 {
                     var spriteAtlas = handler.Result;
@@ -224,11 +233,16 @@ namespace Calveno.UI
                         if (btnReturn != null)
                         {
                             Destroy(btnReturn.gameObject);
+                            btnReturn.SetParent(null);
                         }
+                    }
+                    else if (gameObject.activeInHierarchy)
+                    {
+                        StartCoroutine(UpdateBtnReturn());
                     }
                     else
                     {
-                        StartCoroutine(UpdateBtnReturn());
+                        UpdateBtnReturn().MoveNext();
                     }
                 }
             }
@@ -252,17 +266,21 @@ namespace Calveno.UI
                     if (tabsRect != null)
                     {
                         int tabsCount = tabsRect.transform.childCount;
-                        // Destroy is deferred to the end of the frame, so these old children still
-                        // exist alongside any tab created below in the same call.
+                        // Destroy is deferred to the end of the frame, so the old children are also
+                        // taken out of Tabs at once: a title or tab made below in the same frame
+                        // must not find and reuse them.
                         for (int i = tabsCount - 1; i >= 0; i--)
                         {
-                            Destroy(tabsRect.transform.GetChild(i).gameObject);
+                            Transform child = tabsRect.transform.GetChild(i);
+                            Destroy(child.gameObject);
+                            child.SetParent(null);
                         }
 
+                        // Gone at once for the same reason, so the title setter adds a new banner.
                         Image Ligth = tabsRect.GetComponent<Image>();
                         if (Ligth != null)
                         {
-                            Destroy(Ligth);
+                            DestroyImmediate(Ligth);
                         }
                     }
 
@@ -347,6 +365,7 @@ namespace Calveno.UI
                     {
                         Ligth = tabObject.AddComponent<Image>();
                         var handler = Addressables.LoadAssetAsync<SpriteAtlas>("common/atlas/Common/Atlas");
+                        _atlasHandles.Add(handler);
                         if (handler.IsDone)
                         {
                             var spriteAtlas = handler.Result;
@@ -431,6 +450,7 @@ namespace Calveno.UI
                                 if (_tab_normal_sprite == null || _tab_down_sprite == null)
                                 {
                                     var handler = Addressables.LoadAssetAsync<SpriteAtlas>("common/atlas/Common/Atlas");
+                                    _atlasHandles.Add(handler);
                                     if (handler.IsDone)
                                     {
                                         var spriteAtlas = handler.Result;
@@ -556,6 +576,14 @@ namespace Calveno.UI
             _started = true;
 
             yield return null;
+        }
+
+        void OnDestroy()
+        {
+            foreach (var handler in _atlasHandles)
+            {
+                Addressables.Release(handler);
+            }
         }
 
         void OnButtonClick(string action)
@@ -736,6 +764,7 @@ namespace Calveno.UI
             if (_tab_normal_sprite == null || _tab_down_sprite == null)
             {
                 var handler = Addressables.LoadAssetAsync<SpriteAtlas>("common/atlas/Common/Atlas");
+                _atlasHandles.Add(handler);
                 if (handler.IsDone)
                 {
                     var spriteAtlas = handler.Result;
