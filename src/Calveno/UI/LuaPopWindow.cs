@@ -85,7 +85,8 @@ namespace Calveno.UI
                     if (!_isShowClose)
                     {
                         // Turning the button off destroys it, and turning it on again recreates
-                        // it. It leaves the window at once, so turning it on in the same frame makes a new one.
+                        // it. It leaves the window at once, so turning it on in the same frame
+                        // makes a new one.
                         Transform btnClose = transform.Find("BtnClose");
                         if (btnClose != null)
                         {
