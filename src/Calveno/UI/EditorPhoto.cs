@@ -296,50 +296,48 @@ namespace Calveno.UI
             {
                 Vector2 screen = _preview_rect.sizeDelta;
 
-                // Despite the names, screen_width holds the rect height and screen_height the
-                // width; the sizeDelta writes below put them back as (width, height).
-                float screen_width = screen.y;
-                float screen_height = screen_width / texture.height * texture.width;
+                float screen_height = screen.y;
+                float screen_width = screen_height / texture.height * texture.width;
                 
                 if (texture.height <= texture.width)
                 {
                     // 宽小于 1080
-                    if (screen_height < 1080f)
+                    if (screen_width < 1080f)
                     {
-                        screen_height = 1080f;
+                        screen_width = 1080f;
                         // Example: a 2000 by 1000 texture gives 1080 / 2000 * 1000 = 540 high, and
                         // the check just below then raises that to 1080 and the width to 2160.
-                        screen_width = (1080f / texture.width) * texture.height;
-                        _preview_rect.sizeDelta = new Vector2(screen_height, screen_width);
-                    }
-
-                    if (screen_width < 1080)
-                    {
-                        screen_height = (texture.width * 1080.0f) / texture.height;
-                        screen_width = 1080;
-                        _preview_rect.sizeDelta = new Vector2(screen_height, screen_width);
-                    }
-
-                    Debug.Log(string.Format("_adjustTexture1:{0},{1}", screen_height, screen_width));
-                }
-                else
-                {
-                    //高小于1080
-                    if (screen_width < 1080)
-                    {
-                        screen_height = (texture.width * 1080.0f) / texture.height;
-                        screen_width = 1080f;
-                        _preview_rect.sizeDelta = new Vector2(screen_height, screen_width);
+                        screen_height = (1080f / texture.width) * texture.height;
+                        _preview_rect.sizeDelta = new Vector2(screen_width, screen_height);
                     }
 
                     if (screen_height < 1080)
                     {
+                        screen_width = (texture.width * 1080.0f) / texture.height;
+                        screen_height = 1080;
+                        _preview_rect.sizeDelta = new Vector2(screen_width, screen_height);
+                    }
+
+                    Debug.Log(string.Format("_adjustTexture1:{0},{1}", screen_width, screen_height));
+                }
+                else
+                {
+                    //高小于1080
+                    if (screen_height < 1080)
+                    {
+                        screen_width = (texture.width * 1080.0f) / texture.height;
                         screen_height = 1080f;
-                        screen_width = (1080f / texture.width) * texture.height;
-                        _preview_rect.sizeDelta = new Vector2(screen_height, screen_width);
+                        _preview_rect.sizeDelta = new Vector2(screen_width, screen_height);
+                    }
+
+                    if (screen_width < 1080)
+                    {
+                        screen_width = 1080f;
+                        screen_height = (1080f / texture.width) * texture.height;
+                        _preview_rect.sizeDelta = new Vector2(screen_width, screen_height);
                     }
                     //高大于宽度
-                    Debug.Log(string.Format("_adjustTexture2:{0},{1}", screen_height, screen_width));
+                    Debug.Log(string.Format("_adjustTexture2:{0},{1}", screen_width, screen_height));
                 }
 
                 // 检查x轴
@@ -353,7 +351,7 @@ namespace Calveno.UI
                 {
                     // Half the overhang along the long side: a 2160-wide preview may move 540
                     // either way before an edge enters the frame.
-                    max = (screen_height - 1080f) * 0.5f;
+                    max = (screen_width - 1080f) * 0.5f;
                     if (curpostion.x > max || curpostion.x < -max)
                     {
                         nx = curpostion.x > max ? max : -max;
@@ -363,9 +361,9 @@ namespace Calveno.UI
                         nx = curpostion.x;
                     }
 
-                    // Reduces to (screen_width - 1080) / 2, using the height after the resize
+                    // Reduces to (screen_height - 1080) / 2, using the height after the resize
                     // above.
-                    min = (screen_width - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
+                    min = (screen_height - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
                     if (curpostion.y > min || curpostion.y < -min)
                     {
                         ny = curpostion.y > min ? min : -min;
@@ -377,7 +375,7 @@ namespace Calveno.UI
                 }
                 else
                 {
-                    max = (screen_height - 1080f) * 0.5f;
+                    max = (screen_width - 1080f) * 0.5f;
                     if (curpostion.y > max || curpostion.y < -max)
                     {
                         ny = curpostion.y > max ? max : -max;
@@ -387,7 +385,7 @@ namespace Calveno.UI
                         ny = curpostion.y;
                     }
 
-                    min = (screen_width - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
+                    min = (screen_height - texture.height) * 0.5f + (texture.height - 1080) * 0.5f;
                     if (curpostion.x > min || curpostion.x < -min)
                     {
                         nx = curpostion.x > min ? min : -min;
@@ -404,8 +402,8 @@ namespace Calveno.UI
                 float rpx = _preview_rect.transform.localPosition.x;
                 bool bset = false;
                 // Turned a quarter, the rect's width runs up the screen and its height across.
-                float span_y = _rotate == 0 || _rotate == 180 ? screen_width : screen_height;
-                float span_x = _rotate == 0 || _rotate == 180 ? screen_height : screen_width;
+                float span_y = _rotate == 0 || _rotate == 180 ? screen_height : screen_width;
+                float span_x = _rotate == 0 || _rotate == 180 ? screen_width : screen_height;
                 // Second pass on localPosition: if an edge has still come inside the 540
                 // half-frame, the axis is pinned so that edge meets the frame. An axis that needs
                 // no pin keeps its place.
