@@ -39,14 +39,14 @@ namespace Welbenia.UI.Layout
             {
                 bool left = false;
                 float leftInset = 0;
-                float leftSize = 0;
+                float width = 0;
 
                 bool right = false;
                 float rightInset = 0;
 
                 bool top = false;
                 float topInset = 0;
-                float topSize = 0;
+                float height = 0;
 
                 bool bottom = false;
                 float bottomInset = 0;
@@ -58,26 +58,22 @@ namespace Welbenia.UI.Layout
                         case RectTransform.Edge.Left:
                             left = true;
                             leftInset = item.inset;
-                            leftSize = item.size;
+                            width = item.size;
                             break;
                         case RectTransform.Edge.Right:
                             right = true;
                             rightInset = item.inset;
-                            // Right entries write leftSize, so one size field serves the
-                            // horizontal pair.
-                            leftSize = item.size;
+                            width = item.size;
                             break;
                         case RectTransform.Edge.Top:
                             top = true;
                             topInset = item.inset;
-                            topSize = item.size;
+                            height = item.size;
                             break;
                         case RectTransform.Edge.Bottom:
                             bottom = true;
                             bottomInset = item.inset;
-                            // Bottom entries write topSize, so one size field serves the vertical
-                            // pair.
-                            topSize = item.size;
+                            height = item.size;
                             break;
                         default:
                             break;
@@ -88,23 +84,23 @@ namespace Welbenia.UI.Layout
                 if (right && !left)
                 {
                     // 如果不填写大小 那么就是 点的有效数值 减去右
-                    if (leftSize == 0)
+                    if (width == 0)
                     {
                         // Width in units of a 1080-high reference, e.g. a 2340x1080 screen gives
                         // 2340/1080*1080 = 2340, minus the inset.
                         float ret = (float)Screen.width / (float)Screen.height;
 
-                        leftSize = 1080 * ret - rightInset;
+                        width = 1080 * ret - rightInset;
                     }
-                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Right, rightInset, leftSize);
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Right, rightInset, width);
                 }
                 else if (!right && left)
                 {
                     // 如果不填写大小 那么就是 点的有效数值 减去左
-                    if (leftSize == 0)
+                    if (width == 0)
                     {
                         float ret = (float)Screen.width / (float)Screen.height;
-                        leftSize = 1080 * ret - leftInset;
+                        width = 1080 * ret - leftInset;
                     }
 
                     // A rect stretched to the right anchor only has its left offset moved, keeping
@@ -115,7 +111,7 @@ namespace Welbenia.UI.Layout
                     }
                     else
                     {
-                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, leftSize);
+                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, width);
                     }
 
                 }
@@ -125,7 +121,7 @@ namespace Welbenia.UI.Layout
                     {
                         float ret = (float)Screen.width / (float)Screen.height;
                         // With both sides set, the size is the reference width minus both insets.
-                        leftSize = 1080 * ret - leftInset - rightInset;
+                        width = 1080 * ret - leftInset - rightInset;
 
                         if (rect.anchorMax.x == 1)
                         {
@@ -136,7 +132,7 @@ namespace Welbenia.UI.Layout
                         }
                         else
                         {
-                            rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, leftSize);
+                            rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, leftInset, width);
                         }
                     }
 
@@ -145,26 +141,26 @@ namespace Welbenia.UI.Layout
                 if (top && !bottom)
                 {
                     // 如果不填写大小 那么就是 点的有效数值 减去上
-                    if (topSize == 0)
+                    if (height == 0)
                     {
                         // Height ratio over a 1080-wide reference, e.g. 2340x1080 portrait gives
                         // 2340, minus the inset.
                         float ret = (float)Screen.height / (float)Screen.width;
 
-                        topSize = 1080 * ret - topInset;
+                        height = 1080 * ret - topInset;
                     }
-                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, topSize);
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, height);
                 }
                 else if (!top && bottom)
                 {
                     // 如果不填写大小 那么就是 点的有效数值 减去下
-                    if (topSize == 0)
+                    if (height == 0)
                     {
                         float ret = (float)Screen.height / (float)Screen.width;  // -- 高度/ 宽度  
-                        topSize = 1080 * ret - bottomInset;
+                        height = 1080 * ret - bottomInset;
 
                     }
-                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, bottomInset, topSize);
+                    rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, bottomInset, height);
 
                 }
                 else if (top)
@@ -172,10 +168,10 @@ namespace Welbenia.UI.Layout
                     if (bottom)
                     {
                         float ret = (float)Screen.height / (float)Screen.width;
-                        topSize = 1080 * ret - topInset - bottomInset;
+                        height = 1080 * ret - topInset - bottomInset;
                         // With both edges set, the rect is placed from the top with the remaining
                         // height.
-                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, topSize);
+                        rect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, topInset, height);
                     }
                 }
 
