@@ -132,7 +132,7 @@ namespace Calveno
                 }, 1);
             }
         }
-        protected virtual void OnApplicationFocus(bool isPause) { }
+        protected virtual void OnApplicationFocus(bool hasFocus) { }
 
         public void ShareByAction(int action, string jsonData)
         {
@@ -214,10 +214,10 @@ namespace Calveno
             AndroidJavaClass environmentClass = new AndroidJavaClass("android.os.Environment");
 
             AndroidJavaObject currentActivity = playerClass.GetStatic<AndroidJavaObject>("currentActivity");         //获取当前 unityAcitivity
-            AndroidJavaObject className = new AndroidJavaObject("java.lang.String", "text/plain");       //设置内容格式
+            AndroidJavaObject mimeType = new AndroidJavaObject("java.lang.String", "text/plain");       //设置内容格式
             AndroidJavaObject content1 = new AndroidJavaObject("java.lang.String", content);
             AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<AndroidJavaObject>("ACTION_SEND"));
-            intent.Call<AndroidJavaObject>("setType", className);  //设置分享类型
+            intent.Call<AndroidJavaObject>("setType", mimeType);  //设置分享类型
             intent.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<AndroidJavaObject>("EXTRA_TEXT"), content1);
             // createChooser makes the system always show the app picker, using title as its
             // heading.
