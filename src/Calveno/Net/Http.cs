@@ -65,11 +65,11 @@ namespace Calveno.Net {
                         if (webRequest.responseCode >= 200 && webRequest.responseCode < 300) {
                             // Texture results are wrapped in a sprite covering the whole image
                             // with a centred pivot.
-                            if ("TEXTURE".CompareTo(request.dataType) == 0) {
+                            if (HttpDataType.TEXTURE.CompareTo(request.dataType) == 0) {
                                 Texture2D tex = DownloadHandlerTexture.GetContent(webRequest);
                                 Sprite texture = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                                 request.Complete(texture);
-                            } else if("FILE".CompareTo(request.dataType) == 0 ){
+                            } else if(HttpDataType.DOWNLOAD_FILE.CompareTo(request.dataType) == 0 ){
                                 // For file downloads the body already lands on disk, so only the
                                 // saved path is passed back and data is null.
                                 var path = (string)request.GetBody("path");
@@ -138,8 +138,7 @@ namespace Calveno.Net {
                     }
                     // Made after the HEAD request, so a stop while it waits leaves no request behind.
                     webRequest = UnityWebRequest.Get(request.Url);
-                    var dh = new DownloadHandlerFile(path);
-                    webRequest.downloadHandler = dh;
+                    webRequest.downloadHandler = new DownloadHandlerFile(path);
                     path = null;
                 }else {
                     addParams(request, false);
