@@ -65,7 +65,6 @@ namespace Calveno.UI
                 _rectTransform = eventData.pointerEnter.transform as RectTransform;
             }
 
-            RectTransform rt1 = transform.GetComponent<RectTransform>();
             Vector3 cur_ray;
             if (RectTransformUtility.ScreenPointToWorldPointInRectangle(_rectTransform, eventData.position, eventData.pressEventCamera, out cur_ray))
             {

@@ -30,19 +30,16 @@ namespace Calveno.UI
             Image _texture = go.GetComponent<Image>();
             _texture.type = Image.Type.Sliced;
 
-            Button _button = go.GetComponent<Button>();
-
             LuaButton comp = go.GetComponent<LuaButton>();
             comp._texture = _texture;
-            comp._button = _button;
+            comp._button = go.GetComponent<Button>();
 
             GameObject text = LuaText.CreateGameObject("Text", go.transform);
             // The label child is stretched over the whole button rect, so it resizes with the
             // button.
             UIUtils.SetAnchor(text, AnchorPresets.StretchAll, true);
 
-            LuaText _text = text.GetComponent<LuaText>();
-            comp._text = _text;
+            comp._text = text.GetComponent<LuaText>();
 
             if (parent != null)
             {

@@ -575,8 +575,6 @@ namespace Calveno.UI
             if (this._luaInstance != null)
             {
                 LuaCallFunctionDelegate func = this._luaInstance.Get<LuaCallFunctionDelegate>(fun);
-                // This reads _name but does not use it.
-                var name = this._luaInstance.Get<string>("_name");
                 if (func != null)
                 {
                     func(this._luaInstance, value);

@@ -43,7 +43,7 @@ namespace Calveno.UI {
         {
             if(_isShow) {
                 if(_showtype == 0 && !loadicon) {
-                    time+=(Time.deltaTime*1);
+                    time+=Time.deltaTime;
                     if(time>=1.0f) {
                         loadicon = true;
                         icon.SetActive(true);
